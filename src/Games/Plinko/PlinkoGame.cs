@@ -1,0 +1,9 @@
+namespace LethalCasinoExtended.Games
+{
+    public enum PlinkoRisk
+    {
+        Low,
+        Medium,
+        High
+    }
+}

@@ -1,0 +1,10 @@
+namespace LethalCasinoExtended.Games.Slots.ScrapBandit;
+
+public enum CoinType 
+{
+    Bronze,
+    Silver,
+    Gold,
+    Multiplier,
+    Collector
+}

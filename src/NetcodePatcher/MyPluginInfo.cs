@@ -1,0 +1,7 @@
+namespace bralenor.LethalCasinoExtended.NetcodePatcher
+{
+    [System.AttributeUsage(System.AttributeTargets.Module)]
+    class NetcodePatchedAssemblyAttribute : System.Attribute
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using HarmonyLib;
+
+namespace LethalCasinoExtended.Patches
+{
+    [HarmonyPatch(typeof(GameNetworkManager))]
+    internal class GameNetworkManagerPatch
+    {
+        [HarmonyPatch("Start")]
+        [HarmonyPostfix]
+        public static void StartPatch()
+        {
+            TerminalManager.RegisterNetworkPrefab();
+        }
+    }
+}
