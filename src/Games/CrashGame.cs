@@ -1153,6 +1153,7 @@ namespace LethalCasinoExtended.Games
             if (actionDebounceTimer > 0f) actionDebounceTimer -= dt;
 
             HandleInput();
+            if (rootGO == null) return; // [ESC] closed the game
             UpdateStarfield(dt);
 
             if (state == GameState.Flying || state == GameState.CashedOut)
@@ -1491,6 +1492,11 @@ namespace LethalCasinoExtended.Games
             else if (kb.downArrowKey.wasPressedThisFrame || kb.sKey.wasPressedThisFrame) CycleAutoCashout(-1);
 
             if (kb.spaceKey.wasPressedThisFrame || kb.cKey.wasPressedThisFrame) OnActionButtonClicked();
+
+            if (kb.escapeKey.wasPressedThisFrame)
+            {
+                context?.OnBackToMenu?.Invoke();
+            }
         }
 
         private void UpdateFooterHints()

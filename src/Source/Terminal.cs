@@ -195,6 +195,7 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
                 {
+                    __rpc_exec_stage = __RpcExecStage.Send;
                     if (!base.IsServer) return;
 
                     if (!playerRef.TryGet(out PlayerControllerB player, base.NetworkManager)) return;
@@ -315,6 +316,7 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
                 {
+                    __rpc_exec_stage = __RpcExecStage.Send;
                     if (!base.IsServer) return;
 
                     if (!playerRef.TryGet(out PlayerControllerB player, base.NetworkManager)) return;
@@ -451,6 +453,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -544,6 +547,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -659,6 +663,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -1032,6 +1037,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -1263,6 +1269,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -1582,6 +1589,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -1691,6 +1699,7 @@ namespace LethalCasinoExtended
 
             if (__rpc_exec_stage == __RpcExecStage.Server && (nm.IsServer || nm.IsHost))
             {
+                __rpc_exec_stage = __RpcExecStage.Send;
                 if (!IsServer) return;
 
                 if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager) || player == null) return;
@@ -1912,6 +1921,383 @@ namespace LethalCasinoExtended
             }
 
             OnCrashCashedOut?.Invoke(actualExitMult, payout, newBalance);
+        }
+
+        // ---------------------------------------------------------------
+        // RPC receive handlers (collected by RegisterRpcHandlers)
+        // ---------------------------------------------------------------
+
+        private static void __rpc_handler_2278266042(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).ClaimServerRpc(playerRef);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_1352801722(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                reader.ReadValueSafe(out NetworkBehaviourReference terminalRef, default(FastBufferWriter.ForNetworkSerializable));
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).OpenClientRpc(clientId, terminalRef, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_737501558(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                reader.ReadValueSafe(out bool reasonPresent, default(FastBufferWriter.ForPrimitives));
+                string reason = null;
+                if (reasonPresent)
+                {
+                    reader.ReadValueSafe(out reason, oneByteChars: false);
+                }
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).RejectClientRpc(clientId, reason, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_1833020988(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).ReleaseServerRpc(playerRef);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_3872714795(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).ClosedClientRpc(clientId, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_3452528919(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                reader.ReadValueSafe(out bool gameIdPresent, default(FastBufferWriter.ForPrimitives));
+                string gameId = null;
+                if (gameIdPresent)
+                {
+                    reader.ReadValueSafe(out gameId, oneByteChars: false);
+                }
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).SelectGameServerRpc(playerRef, gameId);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_2032275562(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).BackToMenuServerRpc(playerRef);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_614083553(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                ByteUnpacker.ReadValueBitPacked(reader, out int mineCount);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).StartMinesRoundServerRpc(playerRef, bet, mineCount);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_540047782(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                ByteUnpacker.ReadValueBitPacked(reader, out int mineCount);
+                ByteUnpacker.ReadValueBitPacked(reader, out int newBalance);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).MinesRoundStartedClientRpc(clientId, bet, mineCount, newBalance, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_346018116(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ByteUnpacker.ReadValueBitPacked(reader, out int tileIndex);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).RevealMinesTileServerRpc(playerRef, tileIndex);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_2874212767(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int tileIndex);
+                ByteUnpacker.ReadValueBitPacked(reader, out int gemsFound);
+                reader.ReadValueSafe(out float multiplier, default(FastBufferWriter.ForPrimitives));
+                ByteUnpacker.ReadValueBitPacked(reader, out int cashout);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).MinesTileRevealedClientRpc(clientId, tileIndex, gemsFound, multiplier, cashout, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_4050884128(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).CashOutMinesServerRpc(playerRef);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_3258891529(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                reader.ReadValueSafe(out bool won, default(FastBufferWriter.ForPrimitives));
+                ByteUnpacker.ReadValueBitPacked(reader, out int payout);
+                ByteUnpacker.ReadValueBitPacked(reader, out int newBalance);
+                ByteUnpacker.ReadValueBitPacked(reader, out int mineBitmask);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).MinesRoundEndedClientRpc(clientId, won, payout, newBalance, mineBitmask, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_2102377053(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference scrapRef, default(FastBufferWriter.ForNetworkSerializable));
+                ByteUnpacker.ReadValueBitPacked(reader, out int newValue);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).SyncScrapValueClientRpc(scrapRef, newValue, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_1549220005(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ByteUnpacker.ReadValueBitPacked(reader, out int dropId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                ByteUnpacker.ReadValueBitPacked(reader, out int rows);
+                ByteUnpacker.ReadValueBitPacked(reader, out int risk);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).DropPlinkoBallServerRpc(playerRef, dropId, bet, rows, risk);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_2488563949(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int dropId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                ByteUnpacker.ReadValueBitPacked(reader, out int rows);
+                ByteUnpacker.ReadValueBitPacked(reader, out int risk);
+                ByteUnpacker.ReadValueBitPacked(reader, out int pathBits);
+                ByteUnpacker.ReadValueBitPacked(reader, out int payout);
+                ByteUnpacker.ReadValueBitPacked(reader, out int balanceAfterBet);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).PlinkoBallDroppedClientRpc(clientId, dropId, bet, rows, risk, pathBits, payout, balanceAfterBet, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_4266002035(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int dropId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bucketIndex);
+                reader.ReadValueSafe(out float multiplier, default(FastBufferWriter.ForPrimitives));
+                ByteUnpacker.ReadValueBitPacked(reader, out int payout);
+                ByteUnpacker.ReadValueBitPacked(reader, out int newBalance);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).PlinkoBallLandedClientRpc(clientId, dropId, bucketIndex, multiplier, payout, newBalance, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_839673367(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ByteUnpacker.ReadValueBitPacked(reader, out int startDropId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int count);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                ByteUnpacker.ReadValueBitPacked(reader, out int rows);
+                ByteUnpacker.ReadValueBitPacked(reader, out int risk);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).DropPlinkoMassServerRpc(playerRef, startDropId, count, bet, rows, risk);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_3131253726(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int startDropId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int count);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                ByteUnpacker.ReadValueBitPacked(reader, out int rows);
+                ByteUnpacker.ReadValueBitPacked(reader, out int risk);
+                reader.ReadValueSafe(out bool pathBitsArrayPresent, default(FastBufferWriter.ForPrimitives));
+                int[] pathBitsArray = null;
+                if (pathBitsArrayPresent)
+                {
+                    reader.ReadValueSafe(out pathBitsArray, default(FastBufferWriter.ForPrimitives));
+                }
+                ByteUnpacker.ReadValueBitPacked(reader, out int balanceAfterBet);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).PlinkoMassDroppedClientRpc(clientId, startDropId, count, bet, rows, risk, pathBitsArray, balanceAfterBet, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_1741261054(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                reader.ReadValueSafe(out float autoCashout, default(FastBufferWriter.ForPrimitives));
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).StartCrashRoundServerRpc(playerRef, bet, autoCashout);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_1305161818(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                reader.ReadValueSafe(out NetworkBehaviourReference playerRef, default(FastBufferWriter.ForNetworkSerializable));
+                reader.ReadValueSafe(out float clientMultiplier, default(FastBufferWriter.ForPrimitives));
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Server;
+                ((Terminal)target).CashOutCrashServerRpc(playerRef, clientMultiplier);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_3719268269(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                ByteUnpacker.ReadValueBitPacked(reader, out int bet);
+                reader.ReadValueSafe(out float autoCashout, default(FastBufferWriter.ForPrimitives));
+                reader.ReadValueSafe(out float crashMultiplier, default(FastBufferWriter.ForPrimitives));
+                ByteUnpacker.ReadValueBitPacked(reader, out int balanceAfterBet);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).CrashRoundStartedClientRpc(clientId, bet, autoCashout, crashMultiplier, balanceAfterBet, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_1738369099(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                reader.ReadValueSafe(out float multiplier, default(FastBufferWriter.ForPrimitives));
+                ByteUnpacker.ReadValueBitPacked(reader, out int payout);
+                ByteUnpacker.ReadValueBitPacked(reader, out int newBalance);
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).CrashCashedOutClientRpc(clientId, multiplier, payout, newBalance, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
+        }
+
+        private static void __rpc_handler_2926121772(NetworkBehaviour target, FastBufferReader reader, __RpcParams rpcParams)
+        {
+            NetworkManager networkManager = target.NetworkManager;
+            if ((object)networkManager != null && networkManager.IsListening)
+            {
+                ByteUnpacker.ReadValueBitPacked(reader, out ulong clientId);
+                reader.ReadValueSafe(out float crashMultiplier, default(FastBufferWriter.ForPrimitives));
+                ClientRpcParams client = rpcParams.Client;
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Client;
+                ((Terminal)target).CrashExplodedClientRpc(clientId, crashMultiplier, client);
+                ((Terminal)target).__rpc_exec_stage = __RpcExecStage.Send;
+            }
         }
     }
 }

@@ -17,7 +17,7 @@ namespace LethalCasinoExtended.Games
 
         private TerminalContext? context;
         private GameObject? rootGO;
-        private UITheme? theme;
+        private UITheme theme;
 
         // Left panel UI components
         private RectTransform? leftPanelRect;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using LethalCasinoExtended.Core.UI.Components;
 using TMPro;
 
 namespace LethalCasinoExtended.Games.Slots.BassCompany

@@ -6,9 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using TMPro;
-using LethalCasinoExtended.Config;
-using LethalCasinoExtended.Core;
-using LethalCasinoExtended.UI;
 
 namespace LethalCasinoExtended.Games.Slots.ScrapBandit
 {

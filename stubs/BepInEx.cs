@@ -1,0 +1,189 @@
+// Stand-in for BepInEx: the plugin attributes, BaseUnityPlugin with its Config and Logger,
+// a ConfigFile kept in BepInEx/config/<GUID>.cfg under the working folder (read when it exists,
+// written with every bound setting) and a log source that prints each line with its level.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using BepInEx.Configuration;
+using BepInEx.Logging;
+
+namespace BepInEx
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute
+    {
+        public string GUID { get; }
+        public string Name { get; }
+        public string Version { get; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInDependency : Attribute
+    {
+        [Flags]
+        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
+    }
+
+    public static class Paths
+    {
+        public static string ConfigPath => Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config");
+    }
+
+    public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
+    {
+        protected ManualLogSource Logger { get; }
+        public ConfigFile Config { get; }
+
+        protected BaseUnityPlugin()
+        {
+            BepInPlugin info = GetType().GetCustomAttribute<BepInPlugin>();
+            Logger = new ManualLogSource(info.Name);
+            Config = new ConfigFile(Path.Combine(Paths.ConfigPath, info.GUID + ".cfg"), true);
+        }
+    }
+}
+
+namespace BepInEx.Logging
+{
+    public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32 }
+
+    public class ManualLogSource
+    {
+        /// <summary>Levels printed to the console; BepInEx's default leaves out Debug.</summary>
+        public static LogLevel ConsoleLevels = LogLevel.Fatal | LogLevel.Error | LogLevel.Warning | LogLevel.Message | LogLevel.Info;
+
+        public string SourceName { get; }
+        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+
+        public void Log(LogLevel level, object data)
+        {
+            if ((ConsoleLevels & level) != 0) Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
+        }
+
+        public void LogDebug(object data) => Log(LogLevel.Debug, data);
+        public void LogInfo(object data) => Log(LogLevel.Info, data);
+        public void LogWarning(object data) => Log(LogLevel.Warning, data);
+        public void LogError(object data) => Log(LogLevel.Error, data);
+    }
+}
+
+namespace BepInEx.Configuration
+{
+    public abstract class ConfigEntryBase
+    {
+        public string Section { get; }
+        public string Key { get; }
+        public string Description { get; }
+        public object DefaultValue { get; }
+        public abstract object BoxedValue { get; set; }
+        internal ConfigFile File;
+
+        protected ConfigEntryBase(ConfigFile file, string section, string key, object defaultValue, string description)
+        {
+            File = file; Section = section; Key = key; DefaultValue = defaultValue; Description = description;
+        }
+
+        internal static string Format(object value) => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
+    }
+
+    public sealed class ConfigEntry<T> : ConfigEntryBase
+    {
+        private T value;
+
+        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, string description)
+            : base(file, section, key, defaultValue, description) { value = defaultValue; }
+
+        public T Value
+        {
+            get => value;
+            set
+            {
+                this.value = value;
+                if (File.SaveOnConfigSet) File.Save();
+            }
+        }
+
+        public override object BoxedValue { get => Value; set => Value = (T)value; }
+    }
+
+    public class ConfigFile
+    {
+        private readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
+        private readonly Dictionary<(string, string), string> orphaned = new Dictionary<(string, string), string>();
+
+        public string ConfigFilePath { get; }
+        public bool SaveOnConfigSet { get; set; } = true;
+
+        public ConfigFile(string configPath, bool saveOnInit)
+        {
+            ConfigFilePath = configPath;
+            if (System.IO.File.Exists(configPath)) Read();
+            if (saveOnInit) Save();
+        }
+
+        private void Read()
+        {
+            string section = "";
+            foreach (string raw in System.IO.File.ReadAllLines(ConfigFilePath))
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2).Trim(); continue; }
+                int eq = line.IndexOf('=');
+                if (eq > 0) orphaned[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
+            }
+        }
+
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
+        {
+            if (entries.TryGetValue((section, key), out ConfigEntryBase existing)) return (ConfigEntry<T>)existing;
+            ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
+            if (orphaned.TryGetValue((section, key), out string text))
+            {
+                try
+                {
+                    entry.BoxedValue = (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(text);
+                }
+                catch (Exception)
+                {
+                    // An unreadable value keeps the default, as BepInEx does.
+                }
+                orphaned.Remove((section, key));
+            }
+            entries[(section, key)] = entry;
+            Save();
+            return entry;
+        }
+
+        public void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
+            using StreamWriter writer = new StreamWriter(ConfigFilePath);
+            var sections = entries.Keys.Select(k => k.Item1).Concat(orphaned.Keys.Select(k => k.Item1)).Distinct().OrderBy(s => s, StringComparer.Ordinal);
+            foreach (string section in sections)
+            {
+                writer.WriteLine($"[{section}]");
+                writer.WriteLine();
+                foreach (ConfigEntryBase entry in entries.Values.Where(e => e.Section == section))
+                {
+                    writer.WriteLine($"## {entry.Description}");
+                    writer.WriteLine($"# Setting type: {entry.DefaultValue.GetType().Name}");
+                    writer.WriteLine($"# Default value: {ConfigEntryBase.Format(entry.DefaultValue)}");
+                    writer.WriteLine($"{entry.Key} = {ConfigEntryBase.Format(entry.BoxedValue)}");
+                    writer.WriteLine();
+                }
+                foreach (var pair in orphaned.Where(o => o.Key.Item1 == section))
+                {
+                    writer.WriteLine($"{pair.Key.Item2} = {pair.Value}");
+                    writer.WriteLine();
+                }
+            }
+        }
+    }
+}

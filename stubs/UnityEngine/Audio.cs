@@ -1,0 +1,41 @@
+// Stand-in for Unity's audio: clips keep their samples and an AudioSource keeps what it is asked
+// to play. No sound is made.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum AudioType { UNKNOWN = 0, WAV = 20 }
+
+    public class AudioClip : Object
+    {
+        private float[] data = new float[0];
+        public int samples { get; private set; }
+        public int channels { get; private set; }
+        public int frequency { get; private set; }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            Array.Copy(data, 0, this.data, offsetSamples * channels, Math.Min(data.Length, this.data.Length - offsetSamples * channels));
+            return true;
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public bool playOnAwake = true;
+        public float spatialBlend;
+        public float volume = 1f;
+        public float pitch = 1f;
+
+        /// <summary>Every clip given to PlayOneShot, in order.</summary>
+        public readonly List<AudioClip> PlayedOneShots = new List<AudioClip>();
+
+        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
+        public void PlayOneShot(AudioClip clip, float volumeScale) => PlayedOneShots.Add(clip);
+        public void Stop() { }
+    }
+}

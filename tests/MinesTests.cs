@@ -1,0 +1,66 @@
+using System.Linq;
+using LethalCasinoExtended;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace ArcadeTests
+{
+    public class MinesTests
+    {
+        [Fact]
+        public void MinesPaysTheTerminalsMultiplierOnCashOutAndLosesTheBetOnAMine()
+        {
+            Arcade.Fresh(200);
+            Arcade.Run("interact 0", "click MINES", "click $20", "click START");
+            Assert.Equal(180, Arcade.Scrap);
+
+            Terminal.MinesHostState round = Arcade.Terminal(0).ActiveMines[0];
+            Assert.Equal(3, round.MineCount);
+            int[] safe = Enumerable.Range(0, 25).Where(i => !round.MineGrid[i]).ToArray();
+
+            // 0.96 * 25/22 = 1.09x, then 0.96 * 25/22 * 24/21 = 1.25x
+            Arcade.Run($"click Tile_{safe[0]}");
+            Assert.Contains("1.09x", Arcade.Screen());
+            Assert.Contains("CASH OUT ($21)", Arcade.Screen());
+            Arcade.Run($"click Tile_{safe[1]}");
+            Assert.Contains("CASH OUT ($25)", Arcade.Screen());
+
+            Arcade.Run("click CASH OUT");
+            Assert.Equal(205, Arcade.Scrap);
+            Assert.Contains("CASHED OUT +$25", Arcade.Screen());
+
+            Arcade.Run("click START");
+            Assert.Equal(185, Arcade.Scrap);
+            round = Arcade.Terminal(0).ActiveMines[0];
+            int[] mines = Enumerable.Range(0, 25).Where(i => round.MineGrid[i]).ToArray();
+            Arcade.Run($"click Tile_{mines[0]}");
+
+            Assert.Equal(185, Arcade.Scrap);
+            Assert.Contains("BOOM! BET LOST", Arcade.Screen());
+            foreach (int mine in mines)
+            {
+                Image icon = Arcade.Find($"Tile_{mine}").transform.GetChild(0).GetComponent<Image>();
+                Assert.True(icon.gameObject.activeSelf);
+                Assert.Same(ArcadeUISprites.GetBombSprite(), icon.sprite);
+            }
+        }
+
+        [Fact]
+        public void MinesTilesAndCashOutOnlyWorkInARoundAndAfterAGem()
+        {
+            Arcade.Fresh(200);
+            Arcade.Run("interact 0", "click MINES", "click Tile_0", "click CASH OUT");
+            Assert.Empty(Arcade.Terminal(0).ActiveMines);
+
+            Arcade.Run("click MinesInc", "click START", "click CASH OUT");
+            Assert.Equal(4, Arcade.Terminal(0).ActiveMines[0].MineCount);
+            Assert.Equal(195, Arcade.Scrap);
+            Assert.True(Arcade.Terminal(0).ActiveMines[0].Active);
+
+            // Esc only leaves Mines while no round runs.
+            Arcade.Run("key escape");
+            Assert.NotNull(Arcade.Find("MinesRoot"));
+        }
+    }
+}
