@@ -82,6 +82,11 @@ namespace ArcadeHost
 
             game.Round.LoadNewLevelWait(0);
             Engine.Step(FrameTime);
+            foreach (Terminal terminal in UnityEngine.Object.FindObjectsOfType<Terminal>())
+            {
+                Vector3 p = terminal.transform.position;
+                Console.WriteLine($"{terminal.name} stands at ({p.x:0.###}, {p.y:0.###}, {p.z:0.###}), facing {terminal.transform.rotation.eulerAngles.y:0.#} degrees");
+            }
             return game;
         }
 

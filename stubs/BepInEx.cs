@@ -55,15 +55,15 @@ namespace BepInEx.Logging
 
     public class ManualLogSource
     {
-        /// <summary>Levels printed to the console; BepInEx's default leaves out Debug.</summary>
-        public static LogLevel ConsoleLevels = LogLevel.Fatal | LogLevel.Error | LogLevel.Warning | LogLevel.Message | LogLevel.Info;
+        // Levels printed to the console: BepInEx's default, which leaves out Debug.
+        private const LogLevel ConsoleLevels = LogLevel.Fatal | LogLevel.Error | LogLevel.Warning | LogLevel.Message | LogLevel.Info;
 
-        public string SourceName { get; }
-        public ManualLogSource(string sourceName) { SourceName = sourceName; }
+        private readonly string sourceName;
+        public ManualLogSource(string sourceName) { this.sourceName = sourceName; }
 
-        public void Log(LogLevel level, object data)
+        private void Log(LogLevel level, object data)
         {
-            if ((ConsoleLevels & level) != 0) Console.WriteLine($"[{level,-7}:{SourceName,10}] {data}");
+            if ((ConsoleLevels & level) != 0) Console.WriteLine($"[{level,-7}:{sourceName,10}] {data}");
         }
 
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
@@ -81,7 +81,7 @@ namespace BepInEx.Configuration
         public string Key { get; }
         public string Description { get; }
         public object DefaultValue { get; }
-        public abstract object BoxedValue { get; set; }
+        internal abstract object BoxedValue { get; set; }
         internal ConfigFile File;
 
         protected ConfigEntryBase(ConfigFile file, string section, string key, object defaultValue, string description)
@@ -105,11 +105,11 @@ namespace BepInEx.Configuration
             set
             {
                 this.value = value;
-                if (File.SaveOnConfigSet) File.Save();
+                File.Save();
             }
         }
 
-        public override object BoxedValue { get => Value; set => Value = (T)value; }
+        internal override object BoxedValue { get => Value; set => Value = (T)value; }
     }
 
     public class ConfigFile
@@ -117,8 +117,7 @@ namespace BepInEx.Configuration
         private readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
         private readonly Dictionary<(string, string), string> orphaned = new Dictionary<(string, string), string>();
 
-        public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
+        private readonly string ConfigFilePath;
 
         public ConfigFile(string configPath, bool saveOnInit)
         {

@@ -17,13 +17,9 @@ namespace GameNetcodeStuff
         public GrabbableObject[] ItemSlots = new GrabbableObject[4];
         public int currentItemSlot;
         public bool inTerminalMenu;
-        public bool isPlayerDead;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void KillPlayer(Vector3 bodyVelocity)
-        {
-            isPlayerDead = true;
-        }
+        public void KillPlayer(Vector3 bodyVelocity) { }
     }
 }
 

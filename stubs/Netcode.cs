@@ -54,7 +54,6 @@ namespace Unity.Netcode
         public bool IsHost => IsServer && IsClient;
         public bool IsListening { get; private set; }
         public ulong LocalClientId => 0;
-        public IReadOnlyList<ulong> ConnectedClientsIds => connectedClients;
 
         public event Action<ulong> OnClientDisconnectCallback;
 
@@ -91,7 +90,7 @@ namespace Unity.Netcode
         public void Spawn(bool destroyWithScene = false)
         {
             NetworkManager manager = NetworkManager.Singleton;
-            if (manager == null || !manager.IsServer) throw new NotServerException("Only the server can spawn NetworkObjects");
+            if (manager == null || !manager.IsServer) throw new InvalidOperationException("Only the server can spawn NetworkObjects");
             NetworkObjectId = manager.nextObjectId++;
             manager.spawned[NetworkObjectId] = this;
             IsSpawned = true;
@@ -106,11 +105,6 @@ namespace Unity.Netcode
             NetworkManager.Singleton.spawned.Remove(NetworkObjectId);
             if (destroy) Destroy(gameObject);
         }
-    }
-
-    public class NotServerException : Exception
-    {
-        public NotServerException(string message) : base(message) { }
     }
 
     public abstract class NetworkBehaviour : MonoBehaviour

@@ -29,7 +29,7 @@ namespace ArcadeTests
             // A PNG installed beside the plugin replaces the Scrap Bandit pickle jar placeholder.
             string art = Path.Combine(PluginDir, "Assets", "scrap_bandit");
             Directory.CreateDirectory(art);
-            File.WriteAllBytes(Path.Combine(art, "pickle_jar.png"), new Texture2D(64, 48).EncodeToPNG());
+            File.WriteAllBytes(Path.Combine(art, "pickle_jar.png"), new Texture2D(64, 48, TextureFormat.RGBA32, false).EncodeToPNG());
 
             Console.SetOut(log);
             Game = Game.Boot(200);

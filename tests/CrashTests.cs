@@ -35,7 +35,7 @@ namespace ArcadeTests
         }
 
         [Fact]
-        public void CrashPaysTheExitOrAutoMultiplierAndLosesTheBetOnExplosion()
+        public void CrashPaysTheExitOrAutoMultiplierLosesOnExplosionAndEscapeCashesOut()
         {
             // Manual cash-out pays bet x the exit multiplier.
             Flight manual = Launch("OFF", crash => crash >= 1.3f);
@@ -57,18 +57,14 @@ namespace ArcadeTests
             Assert.Equal(-1, lost.Payout);
             Assert.Equal(175, Arcade.Scrap);
             Assert.Contains("BET LOST", Arcade.Screen());
-        }
 
-        [Fact]
-        public void EscapeDuringAFlightCashesOutAndReturnsToTheMenu()
-        {
-            Flight flight = Launch("OFF", crash => crash >= 1.3f);
+            // [ESC] during a flight cashes the round out through the server and returns to the menu.
+            Flight escaped = Launch("OFF", crash => crash >= 1.3f);
             Arcade.Run("wait 1", "key escape");
-
             Assert.Null(Arcade.Find("CrashRoot"));
             Assert.Contains("PICK A GAME", Arcade.Screen().ToUpperInvariant());
-            Assert.True(flight.Payout >= 25);
-            Assert.Equal(175 + flight.Payout, Arcade.Scrap);
+            Assert.True(escaped.Payout >= 25);
+            Assert.Equal(175 + escaped.Payout, Arcade.Scrap);
         }
     }
 }

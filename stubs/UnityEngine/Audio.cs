@@ -10,12 +10,10 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         private float[] data = new float[0];
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
+        private int channels;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, data = new float[lengthSamples * channels] };
+            new AudioClip { name = name, channels = channels, data = new float[lengthSamples * channels] };
 
         public bool SetData(float[] data, int offsetSamples)
         {

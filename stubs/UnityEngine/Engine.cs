@@ -13,7 +13,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; }
-        public static float realtimeSinceStartup => time;
         public static int frameCount { get; internal set; }
     }
 

@@ -235,13 +235,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.done = true;
-            coroutines.Remove(routine);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines) c.done = true;

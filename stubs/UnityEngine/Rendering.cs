@@ -59,7 +59,7 @@ namespace UnityEngine
         public bool HasProperty(int nameID) => properties.ContainsKey(nameID);
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => properties[nameID] = value;
-        public Color GetColor(string name) => properties.TryGetValue(Shader.PropertyToID(name), out object v) ? (Color)v : Color.clear;
+        private Color GetColor(string name) => properties.TryGetValue(Shader.PropertyToID(name), out object v) ? (Color)v : Color.clear;
         public void SetFloat(string name, float value) => properties[Shader.PropertyToID(name)] = value;
         public void SetInt(string name, int value) => properties[Shader.PropertyToID(name)] = value;
         public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
@@ -82,8 +82,6 @@ namespace UnityEngine
     {
         internal Color32[] pixels;
         internal readonly TextureFormat format;
-
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
