@@ -109,6 +109,11 @@ namespace ArcadeHost
                 case "die": LocalPlayer.KillPlayer(Vector3.zero); break;
                 case "leave": Network.DisconnectClient(ulong.Parse(arg, CultureInfo.InvariantCulture)); break;
                 case "endround": Round.DespawnPropsAtEndOfRound(); break;
+                case "export":
+                    ArcadeModelBuilder.ExportMarqueeScreenshots(arg);
+                    ArcadeModelBuilder.ExportSideTrimScreenshots(arg);
+                    ArcadeModelBuilder.ExportJoystickScreenshots(arg);
+                    break;
                 default: Console.WriteLine($"  unknown command '{words[0]}'"); break;
             }
             Engine.Step(FrameTime);
@@ -217,10 +222,7 @@ namespace ArcadeHost
                 Console.WriteLine($"  no active button '{text}'");
                 return;
             }
-            if (!button.IsInteractable())
-            {
-                Console.WriteLine($"  '{text}' is not interactable");
-            }
+            Console.WriteLine(button.IsInteractable() ? $"  clicked {button.name}" : $"  {button.name} is not interactable");
             button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData());
         }
     }

@@ -43,9 +43,7 @@ namespace ArcadeTests
             Arcade.Fresh();
             string dir = Path.Combine(Path.GetTempPath(), "arcade-export-" + System.Guid.NewGuid().ToString("N"));
 
-            ArcadeModelBuilder.ExportMarqueeScreenshots(dir);
-            ArcadeModelBuilder.ExportSideTrimScreenshots(dir);
-            ArcadeModelBuilder.ExportJoystickScreenshots(dir);
+            Arcade.Run($"export {dir}");
 
             string[] files = Directory.GetFiles(dir).Select(Path.GetFileName).ToArray();
             Assert.Equal(6, files.Count(f => f.StartsWith("marquee_")));
