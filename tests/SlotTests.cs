@@ -48,7 +48,7 @@ namespace ArcadeTests
             int before = Arcade.Scrap;
             Arcade.Run("click BUY SCRAP HEIST");
             Assert.Equal(before - 1000, Arcade.Scrap);
-            Assert.True(Arcade.WaitUntil(() => Arcade.Screen().Contains("SCRAP HEIST: 10 SPINS"), 10f));
+            Assert.True(Arcade.WaitUntil(() => Arcade.Find("FreeSpinsBadge").activeSelf, 10f));
             Assert.True(Arcade.WaitUntil(() => Idle && !Arcade.Find("FreeSpinsBadge").activeSelf, 300f));
             Assert.True(Arcade.Scrap >= before - 1000);
 

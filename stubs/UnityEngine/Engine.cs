@@ -75,7 +75,7 @@ namespace UnityEngine
             }
             foreach (MonoBehaviour mb in withCoroutines.ToArray())
             {
-                foreach (Coroutine c in mb.coroutines.ToArray()) Step(c);
+                foreach (Coroutine c in mb.coroutines.ToArray()) Advance(c);
                 mb.coroutines.RemoveAll(c => c.done);
                 if (mb.coroutines.Count == 0) withCoroutines.Remove(mb);
             }
@@ -220,7 +220,7 @@ namespace UnityEngine
             if (c is Behaviour ub) updatable.Remove(ub);
         }
 
-        internal static void Step(Coroutine c)
+        internal static void Advance(Coroutine c)
         {
             while (!c.done)
             {

@@ -231,7 +231,7 @@ namespace UnityEngine
             Coroutine coroutine = new Coroutine(this, routine);
             coroutines.Add(coroutine);
             Engine.withCoroutines.Add(this);
-            Engine.Step(coroutine);
+            Engine.Advance(coroutine);
             return coroutine;
         }
 
