@@ -85,7 +85,6 @@ namespace UnityEngine.UI
     public class Graphic : MonoBehaviour
     {
         public Color color = Color.white;
-        public Material material;
         public RectTransform rectTransform => (RectTransform)transform;
     }
 
@@ -101,7 +100,7 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
+        public Color normalColor, highlightedColor, pressedColor, disabledColor;
     }
 
     public class Selectable : MonoBehaviour
