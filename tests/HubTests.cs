@@ -19,21 +19,30 @@ namespace ArcadeTests
             string menu = Arcade.Screen();
             foreach (string game in new[] { "MINES", "CRASH", "PLINKO", "SCRAP BANDIT", "BASS COMPANY" }) Assert.Contains(game, menu);
 
-            Arcade.Run("click CRASH");
-            Assert.Contains("LAUNCH ROCKET ($5)", Arcade.Screen());
+            // EXIT stands only on the menu: an open game shows its name and [ESC] Back, and Esc returns.
+            foreach (string game in new[] { "MINES", "CRASH", "PLINKO", "SCRAP BANDIT", "BASS COMPANY" })
+            {
+                Arcade.Run($"click {game}");
+                string[] screen = Lines();
+                Assert.Equal(game, screen[0]);
+                Assert.DoesNotContain("EXIT", screen);
+                Assert.Contains(screen, line => line.Contains("[ESC] Back"));
+                if (game == "CRASH") Assert.Contains("LAUNCH ROCKET ($5)", screen);
+
+                Arcade.Run("key escape");
+                Assert.Contains("EXIT", Lines());
+                Assert.Contains("PICK A GAME", Arcade.Screen().ToUpperInvariant());
+            }
+            Assert.Null(Arcade.Find("ScrapBanditRoot"));
 
             Arcade.Run("click EXIT");
             Assert.False(TerminalUIManager.Instance.IsOpen);
             Assert.False(Arcade.Player.inTerminalMenu);
             Assert.False(Arcade.Terminal(0).IsOccupied);
 
-            // The cabinet is free for the next player, and Esc in a game returns to the menu.
-            Arcade.Run("interact 0", "click PLINKO", "key escape");
-            Assert.Contains("PICK A GAME", Arcade.Screen().ToUpperInvariant());
-            Arcade.Run("click SCRAP BANDIT", "key escape");
-            Assert.Contains("BASS COMPANY", Arcade.Screen());
-            Assert.Null(Arcade.Find("ScrapBanditRoot"));
-
+            // The cabinet is free for the next player.
+            Arcade.Run("interact 0");
+            Assert.True(TerminalUIManager.Instance.IsOpen);
             Arcade.Run("die");
             Assert.False(TerminalUIManager.Instance.IsOpen);
             Assert.False(Arcade.Terminal(0).IsOccupied);
@@ -71,9 +80,11 @@ namespace ArcadeTests
             Assert.Equal("blackjack", TerminalManager.GetSession(0).GameId);
             Assert.Equal(1, blackjack.Ticks);
 
-            Arcade.Run("click EXIT");
+            Arcade.Run("die");
             Assert.Null(Arcade.Find("blackjack"));
         }
+
+        private static string[] Lines() => Arcade.Screen().Split('\n').Select(line => line.Trim()).ToArray();
 
         private sealed class ModGame : IArcadeGame
         {

@@ -31,6 +31,7 @@ namespace LethalCasinoExtended
         private Outline windowOutline;
         private TextMeshProUGUI headerTitleText;
         private TextMeshProUGUI footerHintText;
+        private GameObject exitGO;
         private Image exitBg;
         private Outline exitOutline;
         private TextMeshProUGUI exitText;
@@ -168,8 +169,11 @@ namespace LethalCasinoExtended
 
             PlaySound(true);
             menuRoot.SetActive(false);
+            exitGO.SetActive(false);
             terminal.RequestSelectGame(context.Player, game.Id);
             currentGame = game;
+            SetHeaderTitle(game.DisplayName, CurrentTheme.Accent);
+            SetFooterHint("<color=#FFF4E0>[ESC]</color> Back");
             game.Open(context);
             Plugin.Logger?.LogInfo($"Opened {game.DisplayName} on terminal {terminal.TerminalIndex}");
         }
@@ -187,6 +191,7 @@ namespace LethalCasinoExtended
         {
             PlaySound(true);
             menuRoot.SetActive(false);
+            exitGO.SetActive(false);
 
             GameObject panelGO = new GameObject("SlotAssetDebugPanel");
             panelGO.transform.SetParent(contentRoot, false);
@@ -283,7 +288,7 @@ namespace LethalCasinoExtended
             // Header: title on the left, EXIT on the right.
             headerTitleText = CreateLabel(windowRect, MenuTitle, 30f, new Vector2(0f, 1f), new Vector2(0f, 1f), new Vector2(0f, 0.5f), new Vector2(32f, -36f), new Vector2(900f, 44f), TextAlignmentOptions.MidlineLeft);
 
-            GameObject exitGO = new GameObject("ExitButton", typeof(RectTransform), typeof(Image), typeof(Outline), typeof(Button));
+            exitGO = new GameObject("ExitButton", typeof(RectTransform), typeof(Image), typeof(Outline), typeof(Button));
             RectTransform exitRect = Place(exitGO, windowRect, new Vector2(1f, 1f), new Vector2(1f, 0.5f), new Vector2(-24f, -36f), new Vector2(140f, 40f));
             exitBg = exitGO.GetComponent<Image>();
             exitBg.sprite = ArcadeUISprites.GetWhiteSprite();
@@ -341,6 +346,7 @@ namespace LethalCasinoExtended
                 CreateTile(menuRect, index, "SlotAssetDebug", null, "SLOT ASSETS", "Debug view of the slots' art and sounds.", false, OpenSlotAssetDebugPanel);
             }
 
+            exitGO.SetActive(true);
             SetHeaderTitle(MenuTitle, CurrentTheme.HeaderTitleText);
             SetFooterHint(MenuHint);
         }
