@@ -34,16 +34,32 @@ namespace ArcadeTests
             Assert.Equal(185, Arcade.Scrap);
             round = Arcade.Terminal(0).ActiveMines[0];
             int[] mines = Enumerable.Range(0, 25).Where(i => round.MineGrid[i]).ToArray();
-            Arcade.Run($"click Tile_{mines[0]}");
+            Arcade.Run($"click Tile_{Enumerable.Range(0, 25).First(i => !round.MineGrid[i])}", $"click Tile_{mines[0]}");
 
+            // The lost round's cash-out value is gone with it.
             Assert.Equal(185, Arcade.Scrap);
-            Assert.Contains("BOOM! BET LOST", Arcade.Screen());
+            string screen = Arcade.Screen();
+            Assert.Contains("BOOM! BET LOST", screen);
+            Assert.Contains("CASH OUT VALUE:\n  $0\n", screen);
+            Assert.DoesNotContain("CASH OUT (", screen);
             foreach (int mine in mines)
             {
                 Image icon = Arcade.Find($"Tile_{mine}").transform.GetChild(0).GetComponent<Image>();
                 Assert.True(icon.gameObject.activeSelf);
                 Assert.Same(ArcadeUISprites.GetBombSprite(), icon.sprite);
             }
+
+            // A perfect clear counts its last gem and shows what it paid.
+            Arcade.Run(new[] { "click $5" }.Concat(Enumerable.Repeat("click MinesInc", 21)).Append("click START").ToArray());
+            round = Arcade.Terminal(0).ActiveMines[0];
+            Assert.Equal(24, round.MineCount);
+            Arcade.Run($"click Tile_{Enumerable.Range(0, 25).First(i => !round.MineGrid[i])}");
+
+            Assert.Equal(300, Arcade.Scrap);
+            screen = Arcade.Screen();
+            Assert.Contains("CASHED OUT +$120 (24.00x)", screen);
+            Assert.Contains("GEMS FOUND:\n  1 / 1\n", screen);
+            Assert.Contains("CASH OUT VALUE:\n  $120\n", screen);
         }
 
         [Fact]
@@ -53,8 +69,9 @@ namespace ArcadeTests
             Arcade.Run("interact 0", "click MINES", "click Tile_0", "click CASH OUT");
             Assert.Empty(Arcade.Terminal(0).ActiveMines);
 
-            Arcade.Run("click MinesInc", "click START", "click CASH OUT");
-            Assert.Equal(4, Arcade.Terminal(0).ActiveMines[0].MineCount);
+            // The mine count stays as the last player set it, from 1 to 24.
+            Arcade.Run(Enumerable.Repeat("click MinesDec", 24).Concat(new[] { "click MinesInc", "click START", "click CASH OUT" }).ToArray());
+            Assert.Equal(2, Arcade.Terminal(0).ActiveMines[0].MineCount);
             Assert.Equal(195, Arcade.Scrap);
             Assert.True(Arcade.Terminal(0).ActiveMines[0].Active);
 

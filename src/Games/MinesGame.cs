@@ -40,7 +40,6 @@ namespace LethalCasinoExtended.Games
         private int gemsFound;
         private float currentMultiplier = 1f;
         private int currentCashout;
-        private int lastRequestedTile = -1;
 
         // IArcadeGame Standard Implementation
 
@@ -130,7 +129,6 @@ namespace LethalCasinoExtended.Games
         private void OnTileClicked(int index)
         {
             if (!roundActive || revealed[index]) return;
-            lastRequestedTile = index;
             context?.Session?.Terminal?.RequestRevealMinesTile(index);
         }
 
@@ -157,7 +155,6 @@ namespace LethalCasinoExtended.Games
             gemsFound = 0;
             currentMultiplier = 1f;
             currentCashout = 0;
-            lastRequestedTile = -1;
 
             for (int i = 0; i < TileCount; i++)
             {
@@ -196,12 +193,6 @@ namespace LethalCasinoExtended.Games
                 }
             }
 
-            // A perfect clear ends the round on its last gem.
-            if (won && lastRequestedTile >= 0 && !revealed[lastRequestedTile])
-            {
-                ShowTile(lastRequestedTile, false);
-            }
-
             if (won)
             {
                 TerminalUIManager.PlayCashout();
@@ -211,6 +202,7 @@ namespace LethalCasinoExtended.Games
             else
             {
                 TerminalUIManager.PlayExplosion();
+                currentCashout = 0;
                 resultText.text = "BOOM! BET LOST";
                 resultText.color = new Color(1f, 0.35f, 0.35f, 1f);
             }

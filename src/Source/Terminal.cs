@@ -599,6 +599,7 @@ namespace LethalCasinoExtended
                     {
                         // PERFECT CLEAR!
                         state.Active = false;
+                        MinesTileRevealedClientRpc(clientId, tileIndex, state.GemsFound, multiplier, cashout);
                         int payout = cashout;
                         int newBalance = (heldItem != null ? heldItem.scrapValue : 0) + payout;
                         if (heldItem != null)
