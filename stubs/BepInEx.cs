@@ -18,8 +18,7 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -51,19 +50,17 @@ namespace BepInEx
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32 }
+    public enum LogLevel { Debug, Info, Warning, Error }
 
     public class ManualLogSource
     {
-        // Levels printed to the console: BepInEx's default, which leaves out Debug.
-        private const LogLevel ConsoleLevels = LogLevel.Fatal | LogLevel.Error | LogLevel.Warning | LogLevel.Message | LogLevel.Info;
-
         private readonly string sourceName;
         public ManualLogSource(string sourceName) { this.sourceName = sourceName; }
 
         private void Log(LogLevel level, object data)
         {
-            if ((ConsoleLevels & level) != 0) Console.WriteLine($"[{level,-7}:{sourceName,10}] {data}");
+            // Debug lines stay out of the console.
+            if (level != LogLevel.Debug) Console.WriteLine($"[{sourceName}] {level}: {data}");
         }
 
         public void LogDebug(object data) => Log(LogLevel.Debug, data);
@@ -80,13 +77,12 @@ namespace BepInEx.Configuration
         public string Section { get; }
         public string Key { get; }
         public string Description { get; }
-        public object DefaultValue { get; }
         internal abstract object BoxedValue { get; set; }
         internal ConfigFile File;
 
-        protected ConfigEntryBase(ConfigFile file, string section, string key, object defaultValue, string description)
+        protected ConfigEntryBase(ConfigFile file, string section, string key, string description)
         {
-            File = file; Section = section; Key = key; DefaultValue = defaultValue; Description = description;
+            File = file; Section = section; Key = key; Description = description;
         }
 
         internal static string Format(object value) => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
@@ -97,7 +93,7 @@ namespace BepInEx.Configuration
         private T value;
 
         internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, string description)
-            : base(file, section, key, defaultValue, description) { value = defaultValue; }
+            : base(file, section, key, description) { value = defaultValue; }
 
         public T Value
         {
@@ -115,13 +111,13 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly Dictionary<(string, string), ConfigEntryBase> entries = new Dictionary<(string, string), ConfigEntryBase>();
-        private readonly Dictionary<(string, string), string> orphaned = new Dictionary<(string, string), string>();
+        private readonly Dictionary<(string, string), string> unbound = new Dictionary<(string, string), string>();
 
-        private readonly string ConfigFilePath;
+        private readonly string path;
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
-            ConfigFilePath = configPath;
+            path = configPath;
             if (System.IO.File.Exists(configPath)) Read();
             if (saveOnInit) Save();
         }
@@ -129,13 +125,13 @@ namespace BepInEx.Configuration
         private void Read()
         {
             string section = "";
-            foreach (string raw in System.IO.File.ReadAllLines(ConfigFilePath))
+            foreach (string raw in System.IO.File.ReadAllLines(path))
             {
                 string line = raw.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 if (line.StartsWith("[") && line.EndsWith("]")) { section = line.Substring(1, line.Length - 2).Trim(); continue; }
                 int eq = line.IndexOf('=');
-                if (eq > 0) orphaned[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
+                if (eq > 0) unbound[(section, line.Substring(0, eq).Trim())] = line.Substring(eq + 1).Trim();
             }
         }
 
@@ -143,7 +139,7 @@ namespace BepInEx.Configuration
         {
             if (entries.TryGetValue((section, key), out ConfigEntryBase existing)) return (ConfigEntry<T>)existing;
             ConfigEntry<T> entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
-            if (orphaned.TryGetValue((section, key), out string text))
+            if (unbound.TryGetValue((section, key), out string text))
             {
                 try
                 {
@@ -151,9 +147,9 @@ namespace BepInEx.Configuration
                 }
                 catch (Exception)
                 {
-                    // An unreadable value keeps the default, as BepInEx does.
+                    // An unreadable value keeps the default.
                 }
-                orphaned.Remove((section, key));
+                unbound.Remove((section, key));
             }
             entries[(section, key)] = entry;
             Save();
@@ -162,22 +158,20 @@ namespace BepInEx.Configuration
 
         public void Save()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-            using StreamWriter writer = new StreamWriter(ConfigFilePath);
-            var sections = entries.Keys.Select(k => k.Item1).Concat(orphaned.Keys.Select(k => k.Item1)).Distinct().OrderBy(s => s, StringComparer.Ordinal);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using StreamWriter writer = new StreamWriter(path);
+            var sections = entries.Keys.Select(k => k.Item1).Concat(unbound.Keys.Select(k => k.Item1)).Distinct().OrderBy(s => s, StringComparer.Ordinal);
             foreach (string section in sections)
             {
                 writer.WriteLine($"[{section}]");
                 writer.WriteLine();
                 foreach (ConfigEntryBase entry in entries.Values.Where(e => e.Section == section))
                 {
-                    writer.WriteLine($"## {entry.Description}");
-                    writer.WriteLine($"# Setting type: {entry.DefaultValue.GetType().Name}");
-                    writer.WriteLine($"# Default value: {ConfigEntryBase.Format(entry.DefaultValue)}");
+                    writer.WriteLine($"# {entry.Description}");
                     writer.WriteLine($"{entry.Key} = {ConfigEntryBase.Format(entry.BoxedValue)}");
                     writer.WriteLine();
                 }
-                foreach (var pair in orphaned.Where(o => o.Key.Item1 == section))
+                foreach (var pair in unbound.Where(o => o.Key.Item1 == section))
                 {
                     writer.WriteLine($"{pair.Key.Item2} = {pair.Value}");
                     writer.WriteLine();

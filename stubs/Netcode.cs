@@ -10,16 +10,17 @@ using System.Runtime.InteropServices;
 using System.Text;
 using UnityEngine;
 
+// The plugin imports this namespace; nothing in it is called.
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Temp }
 }
 
 namespace Unity.Netcode
 {
     public enum RpcDelivery { Reliable, Unreliable }
-    public enum NetworkVariableReadPermission { Everyone, Owner }
-    public enum NetworkVariableWritePermission { Server, Owner }
+    public enum NetworkVariableReadPermission { Everyone }
+    public enum NetworkVariableWritePermission { Server }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class ServerRpcAttribute : Attribute
@@ -30,14 +31,12 @@ namespace Unity.Netcode
     [AttributeUsage(AttributeTargets.Method)]
     public class ClientRpcAttribute : Attribute { }
 
-    public struct ServerRpcReceiveParams { public ulong SenderClientId; }
-    public struct ServerRpcParams { public ServerRpcReceiveParams Receive; }
+    public struct ServerRpcParams { }
     public struct ClientRpcSendParams { public IReadOnlyList<ulong> TargetClientIds; }
     public struct ClientRpcParams { public ClientRpcSendParams Send; }
 
     public struct __RpcParams
     {
-        public ServerRpcParams Server;
         public ClientRpcParams Client;
     }
 
@@ -46,7 +45,6 @@ namespace Unity.Netcode
         private readonly List<ulong> connectedClients = new List<ulong>();
         internal readonly Dictionary<ulong, NetworkObject> spawned = new Dictionary<ulong, NetworkObject>();
         internal ulong nextObjectId = 1;
-        private readonly List<GameObject> prefabs = new List<GameObject>();
 
         public static NetworkManager Singleton { get; private set; }
         public bool IsServer { get; private set; }
@@ -66,7 +64,8 @@ namespace Unity.Netcode
             return true;
         }
 
-        public void AddNetworkPrefab(GameObject prefab) => prefabs.Add(prefab);
+        // Every client is this one process, so each prefab is already known to all of them.
+        public void AddNetworkPrefab(GameObject prefab) { }
 
         /// <summary>Server: a remote client joins (it has no process here).</summary>
         public void ConnectClient(ulong clientId)
@@ -113,7 +112,7 @@ namespace Unity.Netcode
 
         public static readonly Dictionary<Type, Dictionary<uint, RpcReceiveHandler>> __rpc_func_table = new Dictionary<Type, Dictionary<uint, RpcReceiveHandler>>();
 
-        protected enum __RpcExecStage { Send = 0, Execute = 1, None = 0, Server = 1, Client = 2 }
+        protected enum __RpcExecStage { Send, Server, Client }
 
         protected __RpcExecStage __rpc_exec_stage = __RpcExecStage.Send;
 
@@ -126,15 +125,14 @@ namespace Unity.Netcode
         public virtual void OnNetworkSpawn() { }
         public virtual void OnNetworkDespawn() { }
 
-        protected FastBufferWriter __beginSendServerRpc(uint rpcMethodId, ServerRpcParams serverRpcParams, RpcDelivery rpcDelivery) => new FastBufferWriter(64, Unity.Collections.Allocator.Temp);
+        protected FastBufferWriter __beginSendServerRpc(uint rpcMethodId, ServerRpcParams serverRpcParams, RpcDelivery rpcDelivery) => new FastBufferWriter(new List<byte>());
 
         protected void __endSendServerRpc(ref FastBufferWriter bufferWriter, uint rpcMethodId, ServerRpcParams serverRpcParams, RpcDelivery rpcDelivery)
         {
-            serverRpcParams.Receive.SenderClientId = NetworkManager.LocalClientId;
-            Receive(rpcMethodId, bufferWriter, new __RpcParams { Server = serverRpcParams });
+            Receive(rpcMethodId, bufferWriter, new __RpcParams());
         }
 
-        protected FastBufferWriter __beginSendClientRpc(uint rpcMethodId, ClientRpcParams clientRpcParams, RpcDelivery rpcDelivery) => new FastBufferWriter(64, Unity.Collections.Allocator.Temp);
+        protected FastBufferWriter __beginSendClientRpc(uint rpcMethodId, ClientRpcParams clientRpcParams, RpcDelivery rpcDelivery) => new FastBufferWriter(new List<byte>());
 
         protected void __endSendClientRpc(ref FastBufferWriter bufferWriter, uint rpcMethodId, ClientRpcParams clientRpcParams, RpcDelivery rpcDelivery)
         {
@@ -189,9 +187,8 @@ namespace Unity.Netcode
 
         public NetworkBehaviourReference(NetworkBehaviour networkBehaviour)
         {
-            if (networkBehaviour == null) throw new ArgumentNullException(nameof(networkBehaviour));
+            // An unspawned object has id 0, which TryGet never finds.
             NetworkObject owner = networkBehaviour.NetworkObject;
-            if (owner == null || !owner.IsSpawned) throw new ArgumentException("NetworkBehaviourReference can only be created from spawned NetworkObjects.");
             networkObjectId = owner.NetworkObjectId;
             behaviourIndex = (ushort)Array.IndexOf(owner.Behaviours, networkBehaviour);
         }
@@ -222,14 +219,14 @@ namespace Unity.Netcode
         }
     }
 
-    public struct FastBufferWriter : IDisposable
+    public struct FastBufferWriter
     {
         public struct ForPrimitives { }
         public struct ForNetworkSerializable { }
 
         internal readonly List<byte> buffer;
 
-        public FastBufferWriter(int size, Unity.Collections.Allocator allocator) { buffer = new List<byte>(size); }
+        internal FastBufferWriter(List<byte> buffer) { this.buffer = buffer; }
 
         public void WriteValueSafe<T>(in T value, ForPrimitives unused = default) where T : unmanaged
         {
@@ -254,11 +251,9 @@ namespace Unity.Netcode
                 else WriteValueSafe(c);
             }
         }
-
-        public void Dispose() { }
     }
 
-    public struct FastBufferReader : IDisposable
+    public struct FastBufferReader
     {
         private readonly byte[] data;
         private readonly int[] position;
@@ -299,8 +294,6 @@ namespace Unity.Netcode
             }
             s = sb.ToString();
         }
-
-        public void Dispose() { }
     }
 
     // Variable-length integers: seven bits a byte; signed values are zigzag-encoded.

@@ -1,27 +1,20 @@
 // Stand-in for TextMeshPro: text objects keep their text, font, colour, size and style.
 // Nothing is laid out or drawn; the preferred width is a plain estimate.
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
+    public enum FontStyles { Normal, Bold }
 
-    public enum TextAlignmentOptions
-    {
-        TopLeft = 257, Top = 258, TopRight = 260,
-        Left = 513, Center = 514, Right = 516,
-        BottomLeft = 1025, Bottom = 1026, BottomRight = 1028,
-        MidlineLeft = 4097, Midline = 4098, MidlineRight = 4100
-    }
+    // Callers combine a horizontal and a vertical alignment with |; nothing reads the result.
+    public enum TextAlignmentOptions { TopLeft, Left, Center, Right, MidlineLeft, Midline }
 
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate, ScrollRect, Page, Linked }
+    public enum TextOverflowModes { Overflow }
 
     public class TMP_FontAsset : ScriptableObject
     {
-        public Material material = new Material(Shader.Find("TextMeshPro/Distance Field"));
+        public Material material = new Material(Shader.Find("Text"));
     }
 
     public class TMP_Text : MaskableGraphic
@@ -30,14 +23,14 @@ namespace TMPro
         [SerializeField] private Material fontMaterialInstance;
 
         public string text = "";
-        public float fontSize = 36f;
+        public float fontSize;
         public FontStyles fontStyle;
-        public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
-        public bool enableWordWrapping = true;
+        public TextAlignmentOptions alignment;
+        public bool enableWordWrapping;
         public bool enableAutoSizing;
         public TextOverflowModes overflowMode;
-        public Color32 faceColor = new Color32(255, 255, 255, 255);
-        public Color32 outlineColor = new Color32(0, 0, 0, 255);
+        public Color32 faceColor;
+        public Color32 outlineColor;
 
         public TMP_FontAsset font
         {
@@ -47,7 +40,7 @@ namespace TMPro
 
         public Material fontMaterial
         {
-            get => fontMaterialInstance ??= new Material(fontAsset != null ? fontAsset.material : new Material(Shader.Find("TextMeshPro/Distance Field")));
+            get => fontMaterialInstance ??= new Material(fontAsset != null ? fontAsset.material : new Material(Shader.Find("Text")));
             set => fontMaterialInstance = value;
         }
 

@@ -1,11 +1,10 @@
-// Stand-in for Unity's audio: clips keep their samples and an AudioSource keeps what it is asked
-// to play. No sound is made.
+// Stand-in for Unity's audio: clips keep their samples; there is no audio device, so an
+// AudioSource plays nothing.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum AudioType { UNKNOWN = 0, WAV = 20 }
+    public enum AudioType { WAV }
 
     public class AudioClip : Object
     {
@@ -29,11 +28,8 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
 
-        /// <summary>Every clip given to PlayOneShot, in order.</summary>
-        public readonly List<AudioClip> PlayedOneShots = new List<AudioClip>();
-
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) => PlayedOneShots.Add(clip);
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { }
     }
 }

@@ -127,7 +127,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e)
             {
-                Console.Error.WriteLine($"[Error  :     Unity] {e.InnerException}");
+                Console.Error.WriteLine($"{message} failed: {e.InnerException}");
             }
         }
 
@@ -235,7 +235,7 @@ namespace UnityEngine
                 }
                 catch (Exception e)
                 {
-                    Console.Error.WriteLine($"[Error  :     Unity] {e}");
+                    Console.Error.WriteLine($"Coroutine failed: {e}");
                     c.done = true;
                     return;
                 }

@@ -8,10 +8,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { None, HideAndDontSave }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Cube, Cylinder, Sphere }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
@@ -28,8 +27,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public readonly Type m_Type0;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        internal readonly Type requiredType;
+        public RequireComponent(Type requiredComponent) { requiredType = requiredComponent; }
     }
 
     public class Object
@@ -55,8 +54,6 @@ namespace UnityEngine
         {
             if (!IsNull(obj)) Engine.pendingDestroy.Add(obj);
         }
-
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
         public static void DontDestroyOnLoad(Object target) { }
 
@@ -91,8 +88,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
         {
             this.name = name;
@@ -125,7 +120,7 @@ namespace UnityEngine
         {
             foreach (RequireComponent required in type.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                if (GetComponent(required.m_Type0) == null) AddComponent(required.m_Type0);
+                if (GetComponent(required.requiredType) == null) AddComponent(required.requiredType);
             }
             if (type == typeof(RectTransform))
             {

@@ -9,19 +9,25 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureFormat { RGB24, RGBA32 }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Clamp }
     public enum RenderTextureFormat { ARGB32 }
-    public enum SpriteMeshType { FullRect, Tight }
-    public enum LightType { Spot, Directional, Point }
-    public enum LightShadows { None, Hard, Soft }
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum SpriteMeshType { FullRect }
+    public enum LightType { Point }
+    public enum LightShadows { None }
+    public enum CameraClearFlags { SolidColor }
 
     public static class LayerMask
     {
-        private static readonly string[] builtIn = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
-        public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(builtIn, layerName);
+        private static readonly List<string> names = new List<string>();
+
+        // A layer is numbered the first time its name is asked for.
+        public static int NameToLayer(string layerName)
+        {
+            if (!names.Contains(layerName)) names.Add(layerName);
+            return names.IndexOf(layerName);
+        }
     }
 
     public class Shader : Object
@@ -99,7 +105,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color; }
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
         public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
         public void SetPixels32(Color32[] colors) => Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length));
         public void Apply() { }
@@ -211,7 +216,7 @@ namespace UnityEngine
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
 
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.FullRect, Vector4 border = default)
             => new Sprite { texture = texture, rect = rect };
     }
 
@@ -271,20 +276,20 @@ namespace UnityEngine
 
     public class Light : Behaviour
     {
-        public LightType type = LightType.Point;
-        public float range = 10f;
-        public float intensity = 1f;
-        public Color color = Color.white;
+        public LightType type;
+        public float range;
+        public float intensity;
+        public Color color;
         public LightShadows shadows;
     }
 
     public class Camera : Behaviour
     {
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
-        public float fieldOfView = 60f;
+        public CameraClearFlags clearFlags;
+        public Color backgroundColor;
+        public float nearClipPlane;
+        public float farClipPlane;
+        public float fieldOfView;
         public RenderTexture targetTexture;
 
         // Nothing is drawn: the target is cleared to the background colour.

@@ -110,7 +110,7 @@ namespace UnityEngine
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition = Vector2.zero;
-        public Vector2 sizeDelta = new Vector2(100f, 100f);
+        public Vector2 sizeDelta;
 
         public Vector2 offsetMin
         {

@@ -6,9 +6,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum RenderMode { ScreenSpaceOverlay }
+    public enum TextAnchor { UpperLeft }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {
@@ -59,7 +59,7 @@ namespace UnityEngine.Events
 
 namespace UnityEngine.EventSystems
 {
-    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp, PointerClick }
+    public enum EventTriggerType { PointerEnter, PointerExit, PointerDown, PointerUp }
 
     public class BaseEventData { }
 
@@ -71,7 +71,7 @@ namespace UnityEngine.EventSystems
 
         public class Entry
         {
-            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public EventTriggerType eventID;
             public TriggerEvent callback = new TriggerEvent();
         }
 
@@ -92,7 +92,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
+        public enum Type { Simple, Sliced }
         public Sprite sprite;
         public Type type;
         public bool preserveAspect;
@@ -124,8 +124,8 @@ namespace UnityEngine.UI
 
     public class Shadow : MonoBehaviour
     {
-        public Color effectColor = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance = new Vector2(1f, -1f);
+        public Color effectColor;
+        public Vector2 effectDistance;
     }
 
     public class Outline : Shadow { }
@@ -133,14 +133,14 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class LayoutGroup : MonoBehaviour
     {
-        public RectOffset padding = new RectOffset(0, 0, 0, 0);
+        public RectOffset padding;
         public TextAnchor childAlignment;
     }
 
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing;
-        public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth = true, childControlHeight = true;
+        public bool childForceExpandWidth, childForceExpandHeight, childControlWidth, childControlHeight;
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -148,47 +148,47 @@ namespace UnityEngine.UI
 
     public class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
-        public enum Axis { Horizontal, Vertical }
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
-        public Vector2 cellSize = new Vector2(100f, 100f);
+        public enum Corner { UpperLeft }
+        public enum Axis { Horizontal }
+        public enum Constraint { FixedColumnCount }
+        public Vector2 cellSize;
         public Vector2 spacing;
         public Corner startCorner;
         public Axis startAxis;
         public Constraint constraint;
-        public int constraintCount = 2;
+        public int constraintCount;
     }
 
     public class ContentSizeFitter : MonoBehaviour
     {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
+        public enum FitMode { PreferredSize }
         public FitMode verticalFit;
     }
 
     public class LayoutElement : MonoBehaviour
     {
-        public float preferredWidth = -1f, preferredHeight = -1f;
+        public float preferredWidth, preferredHeight;
     }
 
     public class ScrollRect : MonoBehaviour
     {
-        public bool horizontal = true, vertical = true;
-        public float scrollSensitivity = 1f;
+        public bool horizontal, vertical;
+        public float scrollSensitivity;
         public RectTransform viewport, content;
     }
 
     public class Mask : MonoBehaviour
     {
-        public bool showMaskGraphic = true;
+        public bool showMaskGraphic;
     }
 
     public class RectMask2D : MonoBehaviour { }
 
     public class CanvasScaler : MonoBehaviour
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
+        public enum ScaleMode { ScaleWithScreenSize }
         public ScaleMode uiScaleMode;
-        public Vector2 referenceResolution = new Vector2(800f, 600f);
+        public Vector2 referenceResolution;
     }
 
     public class GraphicRaycaster : MonoBehaviour { }
