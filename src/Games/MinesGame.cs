@@ -62,7 +62,6 @@ namespace LethalCasinoExtended.Games
                 t.OnMinesRoundEnded += HandleMinesRoundEndedNetwork;
             }
 
-            TerminalUIManager.Instance?.SetHeaderTitle(DisplayName, theme.Accent);
             TerminalUIManager.Instance?.SetFooterHint("<color=#FFF4E0>[CLICK]</color> Reveal tiles   •   <color=#FFF4E0>[ESC]</color> Back");
 
             roundActive = false;
