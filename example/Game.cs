@@ -106,6 +106,7 @@ namespace ArcadeHost
                 case "wait": Engine.RunFor(float.Parse(arg, CultureInfo.InvariantCulture), FrameTime); break;
                 case "screen": Console.Write(Screen()); break;
                 case "hold": Hold(int.Parse(arg, CultureInfo.InvariantCulture)); break;
+                case "slot": LocalPlayer.currentItemSlot = int.Parse(arg, CultureInfo.InvariantCulture); break;
                 case "die": LocalPlayer.KillPlayer(Vector3.zero); break;
                 case "leave": Network.DisconnectClient(ulong.Parse(arg, CultureInfo.InvariantCulture)); break;
                 case "endround": Round.DespawnPropsAtEndOfRound(); break;

@@ -78,6 +78,13 @@ namespace ArcadeTests
             // Esc only leaves Mines while no round runs.
             Arcade.Run("key escape");
             Assert.NotNull(Arcade.Find("MinesRoot"));
+
+            // The cash-out goes to the scrap that was bet, whichever slot the player holds now.
+            Terminal.MinesHostState round = Arcade.Terminal(0).ActiveMines[0];
+            Arcade.Run("slot 1", "hold 50", $"click Tile_{Enumerable.Range(0, 25).First(i => !round.MineGrid[i])}", "click CASH OUT");
+            Assert.Equal(50, Arcade.Scrap);
+            Arcade.Run("hold 0", "slot 0");
+            Assert.Equal(200, Arcade.Scrap);
         }
     }
 }

@@ -62,8 +62,9 @@ namespace ArcadeTests
         public void BassCompanySpinTakesTheBetCreditsTheLineWinsAndSwitchesBack()
         {
             Arcade.Fresh(500);
-            Arcade.Run("interact 0", "click BASS COMPANY");
-            SpinAndCheckCredit("LevelMeter", "WinCard", 10);
+            Arcade.Run("interact 0", "click BASS COMPANY", "click $25");
+            Assert.Contains("Cost: $2500 (100x Bet)", Arcade.Screen());
+            SpinAndCheckCredit("LevelMeter", "WinCard", 25);
 
             Arcade.Run("key tab");
             Assert.NotNull(Arcade.Find("ScrapBanditRoot"));

@@ -527,6 +527,7 @@ namespace LethalCasinoExtended
                 }
 
                 var template = BuildTerminalTemplate();
+                template.SetActive(true);
                 var visuals = template.GetComponent<ArcadeCabinetVisuals>();
 
                 var cameraObj = new GameObject("MarqueeCaptureCamera");
@@ -606,6 +607,7 @@ namespace LethalCasinoExtended
                 }
 
                 var template = BuildTerminalTemplate();
+                template.SetActive(true);
                 var visuals = template.GetComponent<ArcadeCabinetVisuals>();
 
                 var cameraObj = new GameObject("SideTrimCaptureCamera");
@@ -685,6 +687,7 @@ namespace LethalCasinoExtended
                 }
 
                 var template = BuildTerminalTemplate();
+                template.SetActive(true);
                 var visuals = template.GetComponent<ArcadeCabinetVisuals>();
 
                 var cameraObj = new GameObject("JoystickCaptureCamera");

@@ -427,6 +427,7 @@ namespace LethalCasinoExtended
             public bool[] MineGrid = new bool[25];
             public bool[] Revealed = new bool[25];
             public bool Active;
+            public GrabbableObject ScrapItem;
         }
 
         public readonly Dictionary<ulong, MinesHostState> ActiveMines = new Dictionary<ulong, MinesHostState>();
@@ -483,7 +484,8 @@ namespace LethalCasinoExtended
                     Bet = bet,
                     MineCount = mineCount,
                     GemsFound = 0,
-                    Active = true
+                    Active = true,
+                    ScrapItem = heldItem
                 };
 
                 // Generate mine grid
@@ -564,7 +566,7 @@ namespace LethalCasinoExtended
                     if (state.MineGrid[i]) mbitmask |= (1 << i);
                 }
 
-                GrabbableObject heldItem = player.ItemSlots != null && player.currentItemSlot >= 0 && player.currentItemSlot < player.ItemSlots.Length ? player.ItemSlots[player.currentItemSlot] : null;
+                GrabbableObject heldItem = state.ScrapItem;
 
                 if (state.MineGrid[tileIndex])
                 {
@@ -683,7 +685,7 @@ namespace LethalCasinoExtended
                 float finalMult = (float)Math.Round(multRaw, 2);
                 int payout = (int)Math.Floor(state.Bet * finalMult);
 
-                GrabbableObject heldItem = player.ItemSlots != null && player.currentItemSlot >= 0 && player.currentItemSlot < player.ItemSlots.Length ? player.ItemSlots[player.currentItemSlot] : null;
+                GrabbableObject heldItem = state.ScrapItem;
                 int newBalance = (heldItem != null ? heldItem.scrapValue : 0) + payout;
                 if (heldItem != null)
                 {
@@ -921,7 +923,8 @@ namespace LethalCasinoExtended
                 Bet = bet,
                 MineCount = mineCount,
                 GemsFound = 0,
-                Active = true
+                Active = true,
+                ScrapItem = heldItem
             };
 
             System.Random rng = new System.Random();
@@ -949,7 +952,7 @@ namespace LethalCasinoExtended
                 if (state.MineGrid[i]) mbitmask |= (1 << i);
             }
 
-            GrabbableObject heldItem = player.ItemSlots != null && player.currentItemSlot >= 0 && player.currentItemSlot < player.ItemSlots.Length ? player.ItemSlots[player.currentItemSlot] : null;
+            GrabbableObject heldItem = state.ScrapItem;
 
             if (state.MineGrid[tileIndex])
             {
@@ -998,7 +1001,7 @@ namespace LethalCasinoExtended
             float finalMult = (float)Math.Round(multRaw, 2);
             int payout = (int)Math.Floor(state.Bet * finalMult);
 
-            GrabbableObject heldItem = player.ItemSlots != null && player.currentItemSlot >= 0 && player.currentItemSlot < player.ItemSlots.Length ? player.ItemSlots[player.currentItemSlot] : null;
+            GrabbableObject heldItem = state.ScrapItem;
             int newBalance = (heldItem != null ? heldItem.scrapValue : 0) + payout;
             if (heldItem != null) heldItem.SetScrapValue(newBalance);
 

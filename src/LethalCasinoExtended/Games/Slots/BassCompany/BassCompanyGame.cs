@@ -85,6 +85,7 @@ namespace LethalCasinoExtended.Games.Slots.BassCompany
         private RectTransform leftPanelRect;
         private TextMeshProUGUI betDisplay, roundWinDisplay;
         private TextMeshProUGUI statusHintText;
+        private TextMeshProUGUI bonusBuyCostText;
         private Button spinButton;
         private Image spinButtonImg;
         private Image anteToggleImg;
@@ -269,7 +270,7 @@ namespace LethalCasinoExtended.Games.Slots.BassCompany
             buyIconImg.sprite = SlotAssets.GetSprite("shared", "bonus_buy_button");
 
             CreateLabel(buyCard, "BUY FREE SPINS", 13, new Color(0.3f, 0.95f, 0.85f), new Vector2(0, 0.5f), new Vector2(56, 8), new Vector2(180, 18), FontStyles.Bold, TextAlignmentOptions.Left);
-            CreateLabel(buyCard, $"Cost: ${currentBet * 100} (100x Bet)", 11, new Color(0.85f, 0.85f, 0.85f, 0.9f), new Vector2(0, 0.5f), new Vector2(56, -10), new Vector2(180, 16), FontStyles.Normal, TextAlignmentOptions.Left);
+            bonusBuyCostText = CreateLabel(buyCard, $"Cost: ${currentBet * 100} (100x Bet)", 11, new Color(0.85f, 0.85f, 0.85f, 0.9f), new Vector2(0, 0.5f), new Vector2(56, -10), new Vector2(180, 16), FontStyles.Normal, TextAlignmentOptions.Left);
 
             bonusBuyButton = buyCard.gameObject.AddComponent<Button>();
             bonusBuyButton.onClick.AddListener(TriggerBonusBuy);
@@ -1228,6 +1229,8 @@ namespace LethalCasinoExtended.Games.Slots.BassCompany
                 betDisplay.fontSize = isAnteActive ? 15 : 19;
                 betDisplay.alignment = TextAlignmentOptions.Center;
             }
+
+            if (bonusBuyCostText != null) bonusBuyCostText.text = $"Cost: ${currentBet * 100} (100x Bet)";
 
             if (spinButtonImg != null)
             {
