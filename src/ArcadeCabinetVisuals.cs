@@ -151,7 +151,7 @@ namespace LethalCasinoExtended
                 : new Color(1.00f, 0.15f, 0.58f));
             Plugin.Logger?.LogInfo($"Cabinet {VariantIndex} assigned neon color: #{ColorUtility.ToHtmlStringRGB(CurrentNeonColor)}");
 
-            Color.RGBToHSV(CurrentNeonColor, out float h, out float s, out float v);
+            Color.RGBToHSV(CurrentNeonColor, out float h, out _, out _);
             Color darkBlack = Color.HSVToRGB(h, 0.18f, 0.07f);
 
             // 1. Marquee face panel

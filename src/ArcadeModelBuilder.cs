@@ -59,7 +59,7 @@ namespace LethalCasinoExtended
             NetworkObject netObj = templateRoot.AddComponent<NetworkObject>();
             SetNetworkObjectHash(netObj, 2937752460u);
 
-            var terminal = templateRoot.AddComponent<Terminal>();
+            templateRoot.AddComponent<Terminal>();
             var visuals = templateRoot.AddComponent<ArcadeCabinetVisuals>();
 
             // Cabinet materials
@@ -75,7 +75,6 @@ namespace LethalCasinoExtended
             var carpetTrimMat = CreateCabinetMaterial(brassColor, new Color(0.2f, 0.15f, 0.04f));
             var card_RedVelvetMat = CreateCabinetMaterial(topStrip);
             var raw_GalvanizedMat = CreateCabinetMaterial(galvanizedMat);
-            var marqueeBorderMat = CreateCabinetMaterial(neonDefault, neonDefault * 2.2f);
             var sideNeon_DefaultMat = CreateCabinetMaterial(neonDefault, neonDefault * 2.2f);
 
             CreateChildPrimitive(templateRoot, "Base_FlaredLip", PrimitiveType.Cube, new Vector3(0f, 0.05f, 0f), new Vector3(1.06f, 0.10f, 0.96f), base_PaintMat);
@@ -191,10 +190,10 @@ namespace LethalCasinoExtended
             marqueeSection.transform.localRotation = Quaternion.Euler(-8f, 0f, 0f);
             marqueeSection.transform.localScale = Vector3.one;
 
-            var marqueeHousing = CreateChildPrimitive(marqueeSection, "Marquee_Housing", PrimitiveType.Cube, Vector3.zero, new Vector3(0.96f, 0.44f, 0.46f), base_PaintMat);
+            CreateChildPrimitive(marqueeSection, "Marquee_Housing", PrimitiveType.Cube, Vector3.zero, new Vector3(0.96f, 0.44f, 0.46f), base_PaintMat);
 
             // Compute tint accent neon colors
-            Color.RGBToHSV(neonDefault, out float h_default, out float s_default, out float v_default);
+            Color.RGBToHSV(neonDefault, out float h_default, out _, out _);
             Color tintedBackground = Color.HSVToRGB(h_default, 0.18f, 0.07f);
 
             var marqueeFaceMat = CreateCabinetMaterial(tintedBackground);
@@ -1029,7 +1028,7 @@ namespace LethalCasinoExtended
                     }
                     else
                     {
-                        float eval = (float)dyAbs / 52.0f + (float)Mathf.Abs(x - cy) / 74.0f;
+                        float eval = dyAbs / 52.0f + Mathf.Abs(x - cx) / 74.0f;
                         isCORE = eval <= 1.0f;
                         isOutline = eval > 1.0f && eval <= 1.08f;
                     }
@@ -1038,7 +1037,7 @@ namespace LethalCasinoExtended
                     int dxFixed1 = Mathf.Abs(x - 224);
                     int dxFixed2 = Mathf.Abs(x - 32);
                     int dxMin = Mathf.Min(dxFixed1, dxFixed2);
-                    float eye = (float)dyAbs / 8.0f + (float)dxMin / 14.0f;
+                    float eye = dyAbs / 8.0f + dxMin / 14.0f;
                     bool isEyeCORE = eye <= 1.0f || (dyAbs * dyAbs + dxMin * dxMin <= 9);
                     bool isEyeOutline = eye <= 1.35f;
 

@@ -50,13 +50,13 @@ namespace LethalCasinoExtended
                 int left, right;
                 if (y < 17)
                 {
-                    float t = (float)(y - 6) / 11f;
+                    float t = (y - 6) / 11f;
                     left = Mathf.RoundToInt(Mathf.Lerp(15, 5, t));
                     right = Mathf.RoundToInt(Mathf.Lerp(16, 26, t));
                 }
                 else
                 {
-                    float t = (float)(y - 17) / 7f;
+                    float t = (y - 17) / 7f;
                     left = Mathf.RoundToInt(Mathf.Lerp(5, 11, t));
                     right = Mathf.RoundToInt(Mathf.Lerp(26, 20, t));
                 }
@@ -154,7 +154,7 @@ namespace LethalCasinoExtended
                     }
                     else if (dc < sphereR - 0.6f)
                     {
-                        float val = ((float)xx - center.x) * 0.55f + ((float)yy - center.y) * 0.75f;
+                        float val = (xx - center.x) * 0.55f + (yy - center.y) * 0.75f;
                         if (val > 2.2f) pixels[yy * size + xx] = steelLight;
                         else if (val < -1.8f) pixels[yy * size + xx] = steelDark;
                         else pixels[yy * size + xx] = steelMid;
@@ -414,7 +414,7 @@ namespace LethalCasinoExtended
 
             for (int y = 0; y < height; y++)
             {
-                float t = (float)y / (float)height;
+                float t = (float)y / height;
                 Color baseCol = Color.Lerp(feltBottom, feltTop, t);
 
                 // Darken every third row
@@ -452,7 +452,7 @@ namespace LethalCasinoExtended
 
             for (int y = 0; y < size; y++)
             {
-                float t = (float)y / (float)size;
+                float t = (float)y / size;
                 Color32 baseCol = Color.Lerp(steelBottom, steelTop, t);
 
                 for (int x = 0; x < size; x++)
@@ -565,7 +565,7 @@ namespace LethalCasinoExtended
                     float dc = Vector2.Distance(new Vector2(xx, yy), center);
                     if (dc < sphereR)
                     {
-                        float lightDir = ((float)xx - center.x) / sphereR * 0.55f + ((float)yy - center.y) / sphereR * 0.75f;
+                        float lightDir = (xx - center.x) / sphereR * 0.55f + (yy - center.y) / sphereR * 0.75f;
                         if (lightDir > 0.45f) pixels[yy * size + xx] = steelLight;
                         else if (lightDir < -0.25f) pixels[yy * size + xx] = steelDark;
                         else pixels[yy * size + xx] = steelMid;

@@ -408,8 +408,8 @@ namespace LethalCasinoExtended
             float freq = 440f;
             for (int i = 0; i < samples; i++)
             {
-                float t = (float)i / (float)sampleRate;
-                float envelope = 1.0f - ((float)i / (float)samples);
+                float t = (float)i / sampleRate;
+                float envelope = 1.0f - ((float)i / samples);
                 data[i] = Mathf.Sin(2.0f * Mathf.PI * freq * t) * envelope * 0.4f;
             }
             AudioClip clip = AudioClip.Create($"Placeholder_{id}", samples, 1, sampleRate, false);

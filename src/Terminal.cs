@@ -253,7 +253,7 @@ namespace LethalCasinoExtended
                     try
                     {
                         Terminal target = this;
-                        if (terminalRef.TryGet(out Terminal t, base.NetworkManager) && (UnityEngine.Object)t != (UnityEngine.Object)null)
+                        if (terminalRef.TryGet(out Terminal t, base.NetworkManager) && t != null)
                         {
                             target = t;
                         }

@@ -629,7 +629,7 @@ namespace LethalCasinoExtended.Games
             }
 
             // Calculate vertical lines (evenly spaced time steps, at most 5)
-            float stepT = 5.0f;
+            float stepT;
             if (currentViewMaxT <= 12f) stepT = 3f;
             else if (currentViewMaxT <= 25f) stepT = 5f;
             else if (currentViewMaxT <= 50f) stepT = 10f;
