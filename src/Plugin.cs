@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace LethalCasinoExtended
 {
-    [BepInPlugin("bralenor.LethalCasinoExtended", "LethalCasino Extended", "1.0.2")]
+    [BepInPlugin(MyPluginInfo.PLUGIN_GUID, MyPluginInfo.PLUGIN_NAME, MyPluginInfo.PLUGIN_VERSION)]
     [BepInDependency("mrgrm7.LethalCasino", BepInDependency.DependencyFlags.HardDependency)]
     public class Plugin : BaseUnityPlugin
     {
@@ -50,12 +50,12 @@ namespace LethalCasinoExtended
             UnityEngine.Object.DontDestroyOnLoad(uiMgr);
             uiMgr.AddComponent<TerminalUIManager>();
 
-            Logger.LogInfo($"bralenor.LethalCasinoExtended v1.0.2 has loaded!");
+            Logger.LogInfo($"{MyPluginInfo.PLUGIN_GUID} v{MyPluginInfo.PLUGIN_VERSION} has loaded!");
         }
 
         internal static void Patch()
         {
-            Harmony ??= new Harmony("bralenor.LethalCasinoExtended");
+            Harmony ??= new Harmony(MyPluginInfo.PLUGIN_GUID);
 
             Logger.LogDebug("Patching...");
 

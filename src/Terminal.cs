@@ -196,9 +196,9 @@ namespace LethalCasinoExtended
                 if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
                 {
                     __rpc_exec_stage = __RpcExecStage.Send;
-                    if (!base.IsServer) return;
+                    if (!IsServer) return;
 
-                    if (!playerRef.TryGet(out PlayerControllerB player, base.NetworkManager)) return;
+                    if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager)) return;
                     ulong clientId = player.playerClientId;
 
                     var tm = TerminalManager.Instance;
@@ -248,12 +248,12 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Client && (networkManager.IsClient || networkManager.IsHost))
                 {
-                    if (!base.IsClient) return;
+                    if (!IsClient) return;
 
                     try
                     {
                         Terminal target = this;
-                        if (terminalRef.TryGet(out Terminal t, base.NetworkManager) && t != null)
+                        if (terminalRef.TryGet(out Terminal t, NetworkManager) && t != null)
                         {
                             target = t;
                         }
@@ -288,7 +288,7 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Client && (networkManager.IsClient || networkManager.IsHost))
                 {
-                    if (!base.IsClient) return;
+                    if (!IsClient) return;
                     if (reason == "Terminal is occupied")
                     {
                         HUDManager.Instance?.DisplayTip("Terminal occupied", "Wait for the current player to finish", true, false, "LC_Tip1");
@@ -317,9 +317,9 @@ namespace LethalCasinoExtended
                 if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
                 {
                     __rpc_exec_stage = __RpcExecStage.Send;
-                    if (!base.IsServer) return;
+                    if (!IsServer) return;
 
-                    if (!playerRef.TryGet(out PlayerControllerB player, base.NetworkManager)) return;
+                    if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager)) return;
                     ulong clientId = player.playerClientId;
                     var session = TerminalManager.GetSession(clientId);
                     if (session != null && session.Terminal == this) TerminalManager.FreeSession(session);
@@ -343,7 +343,7 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Client && (networkManager.IsClient || networkManager.IsHost))
                 {
-                    if (!base.IsClient) return;
+                    if (!IsClient) return;
                     try
                     {
                         TerminalUIManager.Instance.CloseSessionInternal();
@@ -377,9 +377,9 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
                 {
-                    if (!base.IsServer) return;
+                    if (!IsServer) return;
 
-                    if (!playerRef.TryGet(out PlayerControllerB player, base.NetworkManager)) return;
+                    if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager)) return;
                     ulong clientId = player.playerClientId;
                     var session = TerminalManager.GetSession(clientId);
                     if (session != null && session.Terminal == this) session.GameId = gameId;
@@ -402,9 +402,9 @@ namespace LethalCasinoExtended
                 }
                 if (__rpc_exec_stage == __RpcExecStage.Server && (networkManager.IsServer || networkManager.IsHost))
                 {
-                    if (!base.IsServer) return;
+                    if (!IsServer) return;
 
-                    if (!playerRef.TryGet(out PlayerControllerB player, base.NetworkManager)) return;
+                    if (!playerRef.TryGet(out PlayerControllerB player, NetworkManager)) return;
                     ulong clientId = player.playerClientId;
                     var session = TerminalManager.GetSession(clientId);
                     if (session != null && session.Terminal == this) session.GameId = "";
@@ -470,12 +470,12 @@ namespace LethalCasinoExtended
                 bet = Mathf.Clamp(bet, minBet, Mathf.Min(maxBet, heldItem.scrapValue));
                 mineCount = Mathf.Clamp(mineCount, 1, 24);
 
-                if (heldItem.scrapValue < bet) return; // Not enough skrap
+                if (heldItem.scrapValue < bet) return; // Not enough scrap
 
                 int remainingBalance = heldItem.scrapValue - bet;
                 heldItem.SetScrapValue(remainingBalance);
 
-                // Synchronize scrap value instantly to ensure clients see the deducted balance immediately (ghost skrap)
+                // Synchronize scrap value instantly to ensure clients see the deducted balance immediately (ghost scrap)
                 SyncScrapValueClientRpc(heldItem, remainingBalance);
 
                 var state = new MinesHostState
