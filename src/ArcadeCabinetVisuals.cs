@@ -37,7 +37,7 @@ namespace LethalCasinoExtended
         /// <summary>LED strip faces; share the marquee border material and its neon color.</summary>
         public Renderer[] SideNeonRenderers;
 
-        [Header("Enhanced wobbly stick joystick")]
+        [Header("Wobbly stick joystick")]
         public Transform JoystickPivot;
         public Renderer JoystickBallRenderer;
 
@@ -67,7 +67,7 @@ namespace LethalCasinoExtended
         private float playButtonPressOffset;
         private bool isButtonPressed;
 
-        // Property binding cache (replaces per-frame string-based SetColor calls)
+        // Property binding cache (no per-frame string-based SetColor calls)
         private static readonly int PropColor = Shader.PropertyToID("_Color");
         private static readonly int PropBaseColor = Shader.PropertyToID("_BaseColor");
         private static readonly int PropFaceColor = Shader.PropertyToID("_FaceColor");
