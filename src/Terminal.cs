@@ -560,10 +560,10 @@ namespace LethalCasinoExtended
 
                 state.Revealed[tileIndex] = true;
 
-                int mbitmask = 0;
+                int mineBitmask = 0;
                 for (int i = 0; i < 25; i++)
                 {
-                    if (state.MineGrid[i]) mbitmask |= (1 << i);
+                    if (state.MineGrid[i]) mineBitmask |= (1 << i);
                 }
 
                 GrabbableObject heldItem = state.ScrapItem;
@@ -581,7 +581,7 @@ namespace LethalCasinoExtended
                     }
 
                     int newBalance = heldItem != null ? heldItem.scrapValue : 0;
-                    MinesRoundEndedClientRpc(clientId, false, 0, newBalance, mbitmask);
+                    MinesRoundEndedClientRpc(clientId, false, 0, newBalance, mineBitmask);
                 }
                 else
                 {
@@ -611,7 +611,7 @@ namespace LethalCasinoExtended
                         }
 
                         Plugin.Logger?.LogInfo($"Client {clientId} cleared all gems! Payout: ${payout}, balance: ${newBalance}");
-                        MinesRoundEndedClientRpc(clientId, true, payout, newBalance, mbitmask);
+                        MinesRoundEndedClientRpc(clientId, true, payout, newBalance, mineBitmask);
                     }
                     else
                     {
@@ -693,14 +693,14 @@ namespace LethalCasinoExtended
                     SyncScrapValueClientRpc(heldItem, newBalance);
                 }
 
-                int mbitmask = 0;
+                int mineBitmask = 0;
                 for (int i = 0; i < 25; i++)
                 {
-                    if (state.MineGrid[i]) mbitmask |= (1 << i);
+                    if (state.MineGrid[i]) mineBitmask |= (1 << i);
                 }
 
                 Plugin.Logger?.LogInfo($"Client {clientId} cashed out Mines! Payout: ${payout}, final balance: ${newBalance}");
-                MinesRoundEndedClientRpc(clientId, true, payout, newBalance, mbitmask);
+                MinesRoundEndedClientRpc(clientId, true, payout, newBalance, mineBitmask);
             }
         }
 
@@ -946,10 +946,10 @@ namespace LethalCasinoExtended
 
             state.Revealed[tileIndex] = true;
 
-            int mbitmask = 0;
+            int mineBitmask = 0;
             for (int i = 0; i < 25; i++)
             {
-                if (state.MineGrid[i]) mbitmask |= (1 << i);
+                if (state.MineGrid[i]) mineBitmask |= (1 << i);
             }
 
             GrabbableObject heldItem = state.ScrapItem;
@@ -958,7 +958,7 @@ namespace LethalCasinoExtended
             {
                 state.Active = false;
                 int newBalance = heldItem != null ? heldItem.scrapValue : 0;
-                OnMinesRoundEnded?.Invoke(false, 0, newBalance, mbitmask);
+                OnMinesRoundEnded?.Invoke(false, 0, newBalance, mineBitmask);
             }
             else
             {
@@ -978,7 +978,7 @@ namespace LethalCasinoExtended
                     int payout = cashout;
                     int newBalance = (heldItem != null ? heldItem.scrapValue : 0) + payout;
                     if (heldItem != null) heldItem.SetScrapValue(newBalance);
-                    OnMinesRoundEnded?.Invoke(true, payout, newBalance, mbitmask);
+                    OnMinesRoundEnded?.Invoke(true, payout, newBalance, mineBitmask);
                 }
                 else
                 {
@@ -1005,13 +1005,13 @@ namespace LethalCasinoExtended
             int newBalance = (heldItem != null ? heldItem.scrapValue : 0) + payout;
             if (heldItem != null) heldItem.SetScrapValue(newBalance);
 
-            int mbitmask = 0;
+            int mineBitmask = 0;
             for (int i = 0; i < 25; i++)
             {
-                if (state.MineGrid[i]) mbitmask |= (1 << i);
+                if (state.MineGrid[i]) mineBitmask |= (1 << i);
             }
 
-            OnMinesRoundEnded?.Invoke(true, payout, newBalance, mbitmask);
+            OnMinesRoundEnded?.Invoke(true, payout, newBalance, mineBitmask);
         }
 
         // ---------------------------------------------------------------
