@@ -146,6 +146,7 @@ namespace ArcadeHost
             }
             ulong clientId = parts.Length > 1 ? ulong.Parse(parts[1], CultureInfo.InvariantCulture) : 0;
             PlayerControllerB player = players.TryGetValue(clientId, out PlayerControllerB known) ? known : AddPlayer(clientId);
+            Network.ConnectClient(clientId); // a client that left joins again
             terminal.GetComponentInChildren<InteractTrigger>().onInteract.Invoke(player);
         }
 

@@ -42,6 +42,10 @@ namespace ArcadeTests
             Arcade.Run("leave 1");
             Assert.False(Arcade.Terminal(1).IsOccupied);
             Assert.Null(TerminalManager.GetSession(1));
+
+            // The client joins again, claims the cabinet and leaves once more.
+            Arcade.Run("interact 1 1", "leave 1");
+            Assert.False(Arcade.Terminal(1).IsOccupied);
         }
     }
 }
