@@ -446,5 +446,21 @@ namespace LethalCasinoExtended
             if (MarqueeLight != null) MarqueeLight.intensity = 1.3f;
             if (ScreenLight != null) ScreenLight.intensity = 0.5f;
         }
+
+        void OnDestroy()
+        {
+            // The materials copied or instanced in Awake belong to this cabinet alone
+            if (marqueeTextMaterial != null) Destroy(marqueeTextMaterial);
+            if (marqueeFaceMaterial != null) Destroy(marqueeFaceMaterial);
+            if (marqueeBorderMaterial != null) Destroy(marqueeBorderMaterial);
+            if (screenMaterial != null) Destroy(screenMaterial);
+            if (buttonMaterials != null)
+            {
+                foreach (Material mat in buttonMaterials)
+                {
+                    if (mat != null) Destroy(mat);
+                }
+            }
+        }
     }
 }

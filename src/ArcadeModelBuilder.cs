@@ -518,6 +518,8 @@ namespace LethalCasinoExtended
 
         public static void ExportMarqueeScreenshots(string outputDir)
         {
+            GameObject template = null;
+            GameObject cameraObj = null;
             try
             {
                 if (!Directory.Exists(outputDir))
@@ -525,11 +527,11 @@ namespace LethalCasinoExtended
                     Directory.CreateDirectory(outputDir);
                 }
 
-                var template = BuildTerminalTemplate();
+                template = BuildTerminalTemplate();
                 template.SetActive(true);
                 var visuals = template.GetComponent<ArcadeCabinetVisuals>();
 
-                var cameraObj = new GameObject("MarqueeCaptureCamera");
+                cameraObj = new GameObject("MarqueeCaptureCamera");
                 var cam = cameraObj.AddComponent<Camera>();
                 cam.clearFlags = CameraClearFlags.SolidColor;
                 cam.backgroundColor = new Color(0.04f, 0.04f, 0.06f, 1f);
@@ -586,18 +588,22 @@ namespace LethalCasinoExtended
                         Plugin.Logger?.LogInfo($"Exported verification screenshot: {fileName}");
                     }
                 }
-
-                UnityEngine.Object.Destroy(cameraObj);
-                UnityEngine.Object.Destroy(template);
             }
             catch (Exception ex)
             {
                 Plugin.Logger?.LogError($"ExportMarqueeScreenshots failed: {ex}");
             }
+            finally
+            {
+                if (cameraObj != null) UnityEngine.Object.Destroy(cameraObj);
+                if (template != null) UnityEngine.Object.Destroy(template);
+            }
         }
 
         public static void ExportSideTrimScreenshots(string outputDir)
         {
+            GameObject template = null;
+            GameObject cameraObj = null;
             try
             {
                 if (!Directory.Exists(outputDir))
@@ -605,11 +611,11 @@ namespace LethalCasinoExtended
                     Directory.CreateDirectory(outputDir);
                 }
 
-                var template = BuildTerminalTemplate();
+                template = BuildTerminalTemplate();
                 template.SetActive(true);
                 var visuals = template.GetComponent<ArcadeCabinetVisuals>();
 
-                var cameraObj = new GameObject("SideTrimCaptureCamera");
+                cameraObj = new GameObject("SideTrimCaptureCamera");
                 var cam = cameraObj.AddComponent<Camera>();
                 cam.clearFlags = CameraClearFlags.SolidColor;
                 cam.backgroundColor = new Color(0.04f, 0.04f, 0.06f, 1f);
@@ -666,18 +672,22 @@ namespace LethalCasinoExtended
                         Plugin.Logger?.LogInfo($"Exported verification screenshot: {fileName}");
                     }
                 }
-
-                UnityEngine.Object.Destroy(cameraObj);
-                UnityEngine.Object.Destroy(template);
             }
             catch (Exception ex)
             {
                 Plugin.Logger?.LogError($"ExportSideTrimScreenshots failed: {ex}");
             }
+            finally
+            {
+                if (cameraObj != null) UnityEngine.Object.Destroy(cameraObj);
+                if (template != null) UnityEngine.Object.Destroy(template);
+            }
         }
 
         public static void ExportJoystickScreenshots(string outputDir)
         {
+            GameObject template = null;
+            GameObject cameraObj = null;
             try
             {
                 if (!Directory.Exists(outputDir))
@@ -685,11 +695,11 @@ namespace LethalCasinoExtended
                     Directory.CreateDirectory(outputDir);
                 }
 
-                var template = BuildTerminalTemplate();
+                template = BuildTerminalTemplate();
                 template.SetActive(true);
                 var visuals = template.GetComponent<ArcadeCabinetVisuals>();
 
-                var cameraObj = new GameObject("JoystickCaptureCamera");
+                cameraObj = new GameObject("JoystickCaptureCamera");
                 var cam = cameraObj.AddComponent<Camera>();
                 cam.clearFlags = CameraClearFlags.SolidColor;
                 cam.backgroundColor = new Color(0.04f, 0.04f, 0.06f, 1f);
@@ -748,13 +758,15 @@ namespace LethalCasinoExtended
                         Plugin.Logger?.LogInfo($"Exported verification screenshot: {fileName}");
                     }
                 }
-
-                UnityEngine.Object.Destroy(cameraObj);
-                UnityEngine.Object.Destroy(template);
             }
             catch (Exception ex)
             {
                 Plugin.Logger?.LogError($"ExportJoystickScreenshots failed: {ex}");
+            }
+            finally
+            {
+                if (cameraObj != null) UnityEngine.Object.Destroy(cameraObj);
+                if (template != null) UnityEngine.Object.Destroy(template);
             }
         }
 

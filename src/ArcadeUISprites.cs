@@ -420,7 +420,7 @@ namespace LethalCasinoExtended
                 // Darken every third row
                 if (y % 3 == 0)
                 {
-                    baseCol = baseCol * 0.88f; // slightly darker scanlines
+                    baseCol = new Color(baseCol.r * 0.88f, baseCol.g * 0.88f, baseCol.b * 0.88f, baseCol.a); // slightly darker scanlines
                 }
 
                 for (int x = 0; x < width; x++)

@@ -471,6 +471,7 @@ namespace LethalCasinoExtended
             card.transform.SetParent(parent, false);
             Image img = card.GetComponent<Image>();
             img.color = new Color(0.18f, 0.15f, 0.24f, 1f);
+            Color cardColor = img.color;
             Button btn = card.GetComponent<Button>();
 
             GameObject txtGo = new GameObject("Label", typeof(RectTransform), typeof(TextMeshProUGUI));
@@ -494,14 +495,13 @@ namespace LethalCasinoExtended
                 if (clip != null && audioSource != null)
                 {
                     audioSource.PlayOneShot(clip);
-                    StartCoroutine(FlashButton(img));
+                    StartCoroutine(FlashButton(img, cardColor));
                 }
             });
         }
 
-        private System.Collections.IEnumerator FlashButton(Image img)
+        private System.Collections.IEnumerator FlashButton(Image img, Color orig)
         {
-            Color orig = img.color;
             img.color = new Color(0.48f, 1f, 0.7f, 1f);
             yield return new WaitForSecondsRealtime(0.15f);
             img.color = orig;

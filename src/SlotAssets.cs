@@ -199,6 +199,10 @@ namespace LethalCasinoExtended
             {
                 wavPath = Path.Combine(PluginDir, "assets_out", "sounds", $"{id}.wav");
             }
+            if (!File.Exists(wavPath))
+            {
+                wavPath = Path.Combine(PluginDir, "sounds", $"{id}.wav");
+            }
 
             if (!File.Exists(wavPath))
             {
@@ -314,7 +318,7 @@ namespace LethalCasinoExtended
                 }
             }
 
-            string sharedSuffix = $".{id}.png";
+            string sharedSuffix = $".shared.{id}.png";
             foreach (var name in resourceNames)
             {
                 if (name.EndsWith(sharedSuffix, StringComparison.OrdinalIgnoreCase))
@@ -474,7 +478,7 @@ namespace LethalCasinoExtended
                     }
                     else
                     {
-                        reader.ReadBytes(chunkSize);
+                        reader.ReadBytes(chunkSize + (chunkSize & 1)); // chunks are padded to an even size
                     }
                 }
 
@@ -539,6 +543,7 @@ namespace LethalCasinoExtended
                 {
                     string wavPath = Path.Combine(PluginDir, "Assets", "sounds", $"{id}.wav");
                     if (!File.Exists(wavPath)) wavPath = Path.Combine(PluginDir, "assets_out", "sounds", $"{id}.wav");
+                    if (!File.Exists(wavPath)) wavPath = Path.Combine(PluginDir, "sounds", $"{id}.wav");
                     if (File.Exists(wavPath))
                     {
                         hasLoose = true;

@@ -74,6 +74,14 @@ namespace LethalCasinoExtended
             }
         }
 
+        private void OnDestroy()
+        {
+            if (NetworkManager.Singleton != null)
+            {
+                NetworkManager.Singleton.OnClientDisconnectCallback -= OnClientDisconnected;
+            }
+        }
+
         private static void FindCasinoReferenceObjects()
         {
             firstSlotMachine = null;

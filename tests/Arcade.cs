@@ -31,6 +31,17 @@ namespace ArcadeTests
             Directory.CreateDirectory(art);
             File.WriteAllBytes(Path.Combine(art, "pickle_jar.png"), new Texture2D(64, 48, TextureFormat.RGBA32, false).EncodeToPNG());
 
+            // A WAV in the plain sounds folder, with an odd-sized chunk before its data, replaces the cash-out chime.
+            string sounds = Path.Combine(PluginDir, "sounds");
+            Directory.CreateDirectory(sounds);
+            using (BinaryWriter wav = new BinaryWriter(File.Create(Path.Combine(sounds, "cashout_chime.wav"))))
+            {
+                wav.Write("RIFF".ToCharArray()); wav.Write(56); wav.Write("WAVE".ToCharArray());
+                wav.Write("fmt ".ToCharArray()); wav.Write(16); wav.Write((short)1); wav.Write((short)1); wav.Write(44100); wav.Write(88200); wav.Write((short)2); wav.Write((short)16);
+                wav.Write("LIST".ToCharArray()); wav.Write(3); wav.Write(new byte[4]);
+                wav.Write("data".ToCharArray()); wav.Write(8); wav.Write(new byte[8]);
+            }
+
             Console.SetOut(log);
             Game = Game.Boot(200);
         }

@@ -18,7 +18,8 @@ namespace ArcadeTests
             string log = Arcade.TakeLog();
             Assert.Contains("Asset 'scrap_bandit/pickle_jar' [symbol]: LOADED via Loose Image", log);
             Assert.Contains("Asset 'sounds/spin_loop' [sound]: PLACEHOLDER (Missing)", log);
-            Assert.Contains("Dump complete: 1 Loaded, 68 Placeholders (69 Total)", log);
+            Assert.Contains("Asset 'sounds/cashout_chime' [sound]: LOADED via Loose WAV", log);
+            Assert.Contains("Dump complete: 2 Loaded, 67 Placeholders (69 Total)", log);
 
             Plugin.TerminalConfig.DumpSlotAssets.Value = true;
             Arcade.Run("interact 0", "click SLOT ASSETS");
@@ -27,7 +28,10 @@ namespace ArcadeTests
             Assert.Contains("[LOADED]", Arcade.Screen());
 
             Arcade.Run("key 4");
-            Assert.Contains("cashout_chime", Arcade.Screen());
+            Assert.Contains("cashout_chime / [WAV]", Arcade.Screen());
+            // A card clicked twice in a row flashes and goes back to its own colour.
+            Arcade.Run("click AudioCard_cashout_chime", "click AudioCard_cashout_chime", "wait 0.3");
+            Assert.Equal(new Color(0.18f, 0.15f, 0.24f, 1f), Arcade.Find("AudioCard_cashout_chime").GetComponent<Image>().color);
             Arcade.Run("key 2");
             Assert.Contains("fisherman_wild", Arcade.Screen());
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using LethalCasinoExtended;
 using LethalCasinoExtended.Games;
 using Xunit;
@@ -65,6 +66,12 @@ namespace ArcadeTests
             Assert.Contains("PICK A GAME", Arcade.Screen().ToUpperInvariant());
             Assert.True(escaped.Payout >= 25);
             Assert.Equal(175 + escaped.Payout, Arcade.Scrap);
+
+            // Reopened, the bet is back at the minimum, and so is its amount pill.
+            Arcade.Run("click CRASH");
+            string[] screen = Arcade.Screen().Split('\n').Select(line => line.Trim()).ToArray();
+            Assert.Contains("LAUNCH ROCKET ($5)", screen);
+            Assert.Equal("$5", screen[Array.IndexOf(screen, "BET AMOUNT") + 2]);
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using LethalCasinoExtended;
 using LethalCasinoExtended.Games;
+using UnityEngine;
 using Xunit;
 
 namespace ArcadeTests
@@ -24,6 +26,9 @@ namespace ArcadeTests
             Assert.Equal(PlinkoPaytable.GetMultiplier(12, 2, landed[0].bucket), landed[0].multiplier);
             Assert.Equal((int)Math.Floor(10 * landed[0].multiplier), landed[0].payout);
             Assert.Equal(190 + landed[0].payout, Arcade.Scrap);
+            RectTransform ball = Arcade.Find("PlinkoRoot").GetComponentsInChildren<RectTransform>().First(t => t.name.StartsWith("Ball_"));
+            Assert.True(Arcade.WaitUntil(() => ball.GetComponent<CanvasGroup>().alpha < 1f, 0.2f));
+            Assert.Equal(((RectTransform)Arcade.Find($"Bucket_{landed[0].bucket}").transform).anchoredPosition.x, ball.anchoredPosition.x, 3);
 
             // A drop count above one takes count x bet at once and pays each ball as it lands.
             Arcade.Run("key e");

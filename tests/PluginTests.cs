@@ -48,8 +48,10 @@ namespace ArcadeTests
                 Assert.Equal(Plugin.TerminalConfig.GetNeonColor(i), Arcade.Terminal(i).GetComponent<ArcadeCabinetVisuals>().CurrentNeonColor);
             }
 
+            Material screen = first.GetComponent<ArcadeCabinetVisuals>().ScreenRenderer.sharedMaterial;
             Arcade.Run("endround");
             Assert.Empty(Arcade.Terminals);
+            Assert.True(screen == null);
         }
 
         [Fact]

@@ -69,6 +69,19 @@ namespace ArcadeTests
             Arcade.Run("key tab");
             Assert.NotNull(Arcade.Find("ScrapBanditRoot"));
             Assert.Null(Arcade.Find("BassCompanyRoot"));
+
+            // A bought bonus board tags each fish with a value rolled at the current bet.
+            string[] fishValues = new[] { 2, 5, 10, 15, 25, 50 }.Select(multiplier => $"${multiplier * 50}").ToArray();
+            for (int attempt = 0; attempt < 20; attempt++)
+            {
+                Arcade.Fresh(5000);
+                Arcade.Run("interact 0", "click BASS COMPANY", "click $50", "click BUY FREE SPINS", "wait 1.3");
+                string[] tags = Arcade.Find("BassCompanyRoot").GetComponentsInChildren<TMP_Text>().Where(t => t.transform.parent.name == "CashTag").Select(t => t.text).ToArray();
+                if (tags.Length == 0) continue;
+                Assert.All(tags, tag => Assert.Contains(tag, fishValues));
+                return;
+            }
+            Assert.Fail("no bought board held a fish");
         }
     }
 }

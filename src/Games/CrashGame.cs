@@ -188,6 +188,7 @@ namespace LethalCasinoExtended.Games
 
             int minBet = Plugin.TerminalConfig != null ? Plugin.TerminalConfig.MinBet.Value : 5;
             currentBet = minBet;
+            if (betAmountDisplay != null) betAmountDisplay.text = $"${currentBet}";
             currentAutoCashout = 2.0f;
 
             ResetToIdleState();
@@ -1099,6 +1100,7 @@ namespace LethalCasinoExtended.Games
 
         private void HandleCrashExplodedNetwork(float crashMultiplier)
         {
+            if (state != GameState.Flying && state != GameState.CashedOut) return; // the local tick or the server already ended this flight
             state = GameState.Crashed;
             lastCrashMultiplier = crashMultiplier;
             currentMultiplier = crashMultiplier;
@@ -1327,7 +1329,7 @@ namespace LethalCasinoExtended.Games
             {
                 debugLogTimer = 0.5f;
                 float dp = Vector2.Distance(screenPos, lastSegEnd);
-                Plugin.Logger?.LogDebug($"[Crash Graph] t={tNow:0.02}s, m={mNow:0.02}x | RocketPt=({screenPos.x:0.1},{screenPos.y:0.1}) | LastTrailPt=({lastSegEnd.x:0.1},{lastSegEnd.y:0.1}) | Diff={dp:0.000}px | ViewMax=({currentViewMaxT:0.1}s, {currentViewMaxM:0.02}x)");
+                Plugin.Logger?.LogDebug($"[Crash Graph] t={tNow:0.00}s, m={mNow:0.00}x | RocketPt=({screenPos.x:0.0},{screenPos.y:0.0}) | LastTrailPt=({lastSegEnd.x:0.0},{lastSegEnd.y:0.0}) | Diff={dp:0.000}px | ViewMax=({currentViewMaxT:0.0}s, {currentViewMaxM:0.00}x)");
             }
         }
 

@@ -924,7 +924,7 @@ namespace LethalCasinoExtended.Games
             float playWidth = playfieldContainer.rect.width > 100f ? playfieldContainer.rect.width : BoardWidth;
             float playHeight = playfieldContainer.rect.height > 100f ? playfieldContainer.rect.height : BoardHeight;
 
-            float bucketWidth = ((playWidth - 32f) - (rows * 3f)) / (rows + 1) + 3f;
+            float bucketWidth = Mathf.Floor(((playWidth - 32f) - (rows * 3f)) / (rows + 1)) + 3f;
             float bucketSpacing = bucketWidth;
 
             float pegTop = 76f;

@@ -818,7 +818,7 @@ namespace LethalCasinoExtended.Games.Slots.BassCompany
                         int rc = UnityEngine.Random.Range(0, GridCols);
                         int rr = UnityEngine.Random.Range(0, GridRows);
 
-                        if (gridSymbols[rc, rr] != BassSymbol.FishermanWild)
+                        if (gridSymbols[rc, rr] != BassSymbol.FishermanWild && !fishPositions.Contains(new Vector2Int(rc, rr)))
                         {
                             gridSymbols[rc, rr] = BassSymbol.ScrapFishMoney;
                             fishValues[rc, rr] = currentBet * BassCompanyPaytable.RollFishMultiplier();
@@ -1130,6 +1130,8 @@ namespace LethalCasinoExtended.Games.Slots.BassCompany
                 for (int r = 0; r < GridRows; r++)
                 {
                     gridSymbols[c, r] = BassCompanyPaytable.GenerateRandomSymbol(isFreeSpinsActive, isAnteActive);
+                    fishValues[c, r] = (gridSymbols[c, r] == BassSymbol.ScrapFishMoney)
+                        ? currentBet * BassCompanyPaytable.RollFishMultiplier() : 0;
                 }
             }
             gridSymbols[0, 1] = BassSymbol.BobberScatter;
